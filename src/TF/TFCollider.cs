@@ -209,7 +209,8 @@ namespace TF {
 			float radius = bounds.extents.magnitude / transform.lossyScale.x;
 
 			Matrix4x4 colliderToWorldToTriMesh = worldToTriMesh * transform.localToWorldMatrix;
-			return new Bounds( colliderToWorldToTriMesh.MultiplyPoint(Vector3.zero), new Vector3(radius,radius,radius) );
+			// Bounds takes a full size, so the diameter is used here.
+			return new Bounds( colliderToWorldToTriMesh.MultiplyPoint(Vector3.zero), new Vector3(radius,radius,radius) * 2f );
 		}
 
 		public Plane GetPlane() {

@@ -66,7 +66,7 @@ namespace TF {
 
     protected void Attach2() {
       if (attached) return;
-      if (body0 == null && body1 == null) return;
+      if (this.body0 == null && this.body1 == null) return;
 
       Singleton<TFEngine>.Instance.RegisterJoint(this);
       TFRigidbody body0 = this.body0;

@@ -250,13 +250,8 @@ Quaternion q = previousRotation;
 Quaternion dq = Vector3Extension.DQfromW(velocities.current.angular, q);
 q.MultiplyAdd(dq, dt);
 
-			QuaternionExtension.Normalize(q);
+			q = QuaternionExtension.Normalize(q);
 			transform.rotation = q;
-q.w += dt * dq.w;
-q.x += dt * dq.x;
-q.y += dt * dq.y;
-q.z += dt * dq.z;			
-transform.rotation = q;
 			
 			////////////////////////////
 			//Compute the average velocities

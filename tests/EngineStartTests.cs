@@ -1,0 +1,83 @@
+using UnityEngine;
+using TF;
+using Xunit;
+
+public class EngineStartTests : Scene
+{
+    [Fact]
+    public void FreeFallOverOneSecondMatchesGravity()
+    {
+        GameObject sphere = Sphere(new Vector3(0, 10, 0));
+        Host.Run(50);
+
+        // 50 steps of 0.02 s; the semi-implicit Euler step falls g·t·(t + dt)/2
+        float t = 1f, dt = 0.02f, g = 9.81f;
+        Assert.Equal(10 - g * t * (t + dt) / 2, sphere.transform.position.y, 3);
+        Assert.Equal(-g * t, sphere.GetComponent<TFRigidbody>().velocities.current.linear.y, 3);
+    }
+
+    [Fact]
+    public void SphereAndBoxComeToRestOnTheGroundAndStay()
+    {
+        Ground();
+        GameObject sphere = Sphere(new Vector3(0, 2, 0));
+        GameObject box = Box(new Vector3(3, 2, 0), Vector3.one, Quaternion.Euler(10, 0, 5));
+        Host.Run(200);
+
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.InRange(sphere.transform.position.y, 0.48f, 0.51f);
+            Assert.InRange(box.transform.position.y, 0.48f, 0.51f);
+            // on a face: its up axis is vertical
+            Assert.InRange(Mathf.Abs(Vector3.Dot(box.transform.up, Vector3.up)), 0.999f, 1.001f);
+            Assert.True(box.GetComponent<TFRigidbody>().velocities.current.linear.magnitude < 0.05f);
+            Host.Run(100);
+        }
+    }
+
+    [Fact]
+    public void BoxMassFromDensityAndBoxColliderSize()
+    {
+        GameObject box = Box(Vector3.zero, new Vector3(1, 2, 3), Quaternion.identity);
+        box.GetComponent<TFMassBehaviour>().value = 2;
+        Host.Frame();
+
+        TFMass mass = box.GetComponent<TFRigidbody>().mass;
+        Assert.Equal(12, mass.mass, 4);
+        // solid box: m/12 (b² + c²) on each axis
+        Assert.Equal(13, mass.I[0, 0], 3);
+        Assert.Equal(10, mass.I[1, 1], 3);
+        Assert.Equal(5, mass.I[2, 2], 3);
+    }
+
+    [Fact]
+    public void HingePendulumComesToRestAtItsStop()
+    {
+        TFRigidbody bob = Body(new Vector3(1, 0, 0));
+        TFHinge hinge = Joint<TFHinge>(Vector3.zero, bob);
+        hinge.axis = Axis.Z;
+        hinge.limot.lostop = -30;
+        hinge.limot.histop = 30;
+        Host.Run(300);
+
+        Assert.InRange(Mathf.Abs(hinge.GetAngle()), 28f, 32f);
+        Assert.InRange(hinge.GetAngleRate(), -0.05f, 0.05f);
+        // the bob stays on its circle about the hinge
+        Assert.Equal(1, bob.transform.position.magnitude, 2);
+    }
+
+    [Theory]
+    [InlineData(1000f, 1.9f, 2.1f)]
+    [InlineData(0.0001f, -0.1f, 0.1f)]
+    public void PoweredHingeReachesItsTargetRateOnlyWithEnoughForce(float fmax, float low, float high)
+    {
+        TFRigidbody body = Body(new Vector3(1, 0, 0));
+        TFHinge hinge = Joint<TFHinge>(Vector3.zero, body);
+        hinge.axis = Axis.Y;
+        hinge.limot.vel = 2;
+        hinge.limot.fmax = fmax;
+        Host.Run(50);
+
+        Assert.InRange(hinge.GetAngleRate(), low, high);
+    }
+}
