@@ -244,6 +244,8 @@ namespace UnityEngine
             Time.ResetAll();
             Input.ResetAll();
             GUI.ResetAll();
+            GUILayout.ResetAll();
+            UnityEditor.AssetDatabase.ResetAll();
             Debug.lines.Clear();
             Screen.width = 1024;
             Screen.height = 768;
