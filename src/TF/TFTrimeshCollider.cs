@@ -5,8 +5,10 @@ namespace TF
     /// <summary>
     /// Triangle-mesh collider over a TFTrimeshData octree; handles boxes, spheres and wheels only.
     /// Its per-triangle tests are shared with TFTerrainCollider. Contacts follow the mesh-as-handler
-    /// convention: pos on the contact, depth above zero, normal pointing from the other collider
-    /// into the mesh. A triangle's outer side is that of Cross(v1 - v0, v2 - v0).
+    /// convention: depth above zero, normal pointing from the other collider into the mesh, pos on
+    /// the other collider's surface (so the mesh surface point is pos - normal * depth), except the
+    /// wheel's edge contacts, which lie on the edge. A triangle's outer side is that of
+    /// Cross(v1 - v0, v2 - v0), and a body is only ever pushed toward it.
     /// </summary>
     public class TFTrimeshCollider : TFCollider
     {
@@ -24,6 +26,24 @@ namespace TF
         /// </summary>
         const float sameContactDistance = 1e-4f;
         const float sameContactNormalDot = 0.999f;
+        /// <summary>
+        /// side2 of sphere and box contacts: whether the normal is the triangle's inner face normal
+        /// or comes from an edge, a vertex, a box face or an edge pair.
+        /// </summary>
+        const int faceContact = 1;
+        const int edgeContact = 2;
+        /// <summary>
+        /// side1 that TFWheelCollider gives its face (CollideWithPlane) and edge
+        /// (CollideWithSegment) contacts; its edge contacts also carry a ring sample index from
+        /// 1000 up in side2, its face contacts a side2 of zero.
+        /// </summary>
+        const int wheelFaceContact = 10;
+        const int wheelEdgeContact = 11;
+        const int wheelFirstSample = 1000;
+        /// <summary>
+        /// An edge contact no more than this in front of a face contact's plane is dropped.
+        /// </summary>
+        const float innerEdgeTolerance = 1e-4f;
 
         /// <summary>
         /// Scratch buffers reused by every triangle test, so one collider instance must not run
@@ -210,6 +230,65 @@ namespace TF
             return true;
         }
 
+        static bool isWheelEdgeContact(TFContactGeom contact)
+        {
+            return contact.side1 == wheelEdgeContact && contact.side2 >= wheelFirstSample;
+        }
+
+        static bool isFaceContact(TFContactGeom contact)
+        {
+            return contact.side2 == faceContact || (contact.side1 == wheelFaceContact && contact.side2 == 0);
+        }
+
+        static bool isEdgeContact(TFContactGeom contact)
+        {
+            return contact.side2 == edgeContact || isWheelEdgeContact(contact);
+        }
+
+        /// <summary>
+        /// The contact's point on the mesh surface.
+        /// </summary>
+        static Vector3 meshPoint(TFContactGeom contact)
+        {
+            if (isWheelEdgeContact(contact))
+            {
+                return contact.pos;
+            }
+            return contact.pos - contact.normal * contact.depth;
+        }
+
+        /// <summary>
+        /// Removes, from index first on, the edge contacts whose mesh point lies on or behind the
+        /// plane of a face contact. Each triangle is tested alone, so where the body rests on one
+        /// face, the shared edge of a coplanar or convex neighbour (or any edge below that face)
+        /// would also report a contact with a slanted normal and push the body sideways; the face
+        /// contact already holds the body there. Returns the number removed.
+        /// </summary>
+        static int removeInnerEdgeContacts(List<TFContactGeom> contactGeoms, int first)
+        {
+            int removed = 0;
+            for (int i = contactGeoms.Count - 1; i >= first; i--)
+            {
+                if (!isEdgeContact(contactGeoms[i]))
+                {
+                    continue;
+                }
+                Vector3 edgePoint = meshPoint(contactGeoms[i]);
+                for (int j = first; j < contactGeoms.Count; j++)
+                {
+                    TFContactGeom face = contactGeoms[j];
+                    // the face plane is through its mesh point, facing away from the normal
+                    if (isFaceContact(face) && Vector3.Dot(edgePoint - meshPoint(face), -face.normal) <= innerEdgeTolerance)
+                    {
+                        contactGeoms.RemoveAt(i);
+                        removed++;
+                        break;
+                    }
+                }
+            }
+            return removed;
+        }
+
         /// <summary>
         /// Closest point of triangle (a, b, c) to p. onFace is true only when it lies strictly
         /// inside the triangle; on an edge or a vertex it is false.
@@ -261,12 +340,13 @@ namespace TF
         }
 
         /// <summary>
-        /// Sphere against one world-space triangle; numc is raised by the contacts added (0 or 1).
-        /// The contact lies on the triangle at the point closest to the centre. Over the face the
-        /// normal is the inner face normal and the depth is measured from the face plane, so a
-        /// centre slightly behind the face is still pushed out to the outer side; near an edge or
-        /// a vertex the normal runs from the centre to that closest point. A sphere wholly behind
-        /// the face plane is left alone.
+        /// Sphere against one world-space triangle; numc is raised by the change in the number of
+        /// contacts. Over the face the normal is the inner face normal and the depth is measured
+        /// from the face plane, so a centre slightly behind the face is still pushed out to the
+        /// outer side; near an edge or a vertex the normal runs from the centre to the closest
+        /// point of the triangle. pos is the sphere's deepest point, as for TFPlaneCollider, and
+        /// side1 the triangle index, as in ODE. A sphere wholly behind the face plane is left
+        /// alone.
         /// </summary>
         public static void dCollideSTL(Vector3[] tri, int triIndex, TFSphereCollider sphere, List<TFContactGeom> contactGeoms, ref int numc)
         {
@@ -292,6 +372,7 @@ namespace TF
             {
                 contact.normal = -normal;
                 contact.depth = radius - distance;
+                contact.side2 = faceContact;
             }
             else
             {
@@ -304,12 +385,14 @@ namespace TF
                 // A centre on the edge itself gives no direction, so the face normal is used.
                 contact.normal = dist > 1e-6f ? toClosest / dist : -normal;
                 contact.depth = radius - dist;
+                contact.side2 = edgeContact;
             }
-            contact.pos = closest;
+            contact.pos = centre + contact.normal * radius;
             contact.side1 = triIndex;
             if (addContact(contactGeoms, 0, contact))
             {
                 numc++;
+                numc -= removeInnerEdgeContacts(contactGeoms, 0);
             }
         }
 
@@ -317,8 +400,10 @@ namespace TF
         /// Wheel against one world-space triangle: the face through the wheel's CollideWithPlane,
         /// then each edge through CollideWithSegment unless collidedSegments already names it, in
         /// which case saving is raised instead. An edge is named by its two vertex ids, smaller id
-        /// in the high half. Returns the contacts added to contactGeoms; a segment contact that
-        /// only replaces a shallower one is not counted.
+        /// in the high half. Returns the change in the number of contacts: a segment contact that
+        /// only replaces a shallower one is not counted, and edge contacts dropped for lying on a
+        /// face (see removeInnerEdgeContacts) are taken off, even those of earlier triangles, so
+        /// the sum over all triangles is the number of contacts made.
         /// </summary>
         public static int dCollideWTL(Vector3[] tri, ushort[] ids, List<uint> collidedSegments, TFWheelCollider wheel, List<TFContactGeom> contactGeoms, ref int saving)
         {
@@ -363,6 +448,10 @@ namespace TF
                 collidedSegments.Add(segment);
                 wheel.CollideWithSegment(tri[k], tri[k1], contactGeoms);
             }
+            if (contactGeoms.Count > first)
+            {
+                removeInnerEdgeContacts(contactGeoms, 0);
+            }
             return contactGeoms.Count - first;
         }
 
@@ -378,10 +467,12 @@ namespace TF
         {
             /// <summary>
             /// A box face must need less than this share of the push of the triangle normal to be
-            /// chosen, and an edge pair less than edgeBias of the best face, so resting contacts do
-            /// not flip between axes of nearly equal depth.
+            /// chosen, and an edge pair less than edgeBias of that, so resting contacts do not flip
+            /// between axes of nearly equal depth. The triangle normal is favoured strongly: a box
+            /// lying almost flat on a face is then pushed along the face normal rather than along
+            /// its own slightly tilted axis, which would make it slide.
             /// </summary>
-            const float faceBias = 0.95f;
+            const float faceBias = 0.7f;
             const float edgeBias = 0.9f;
             /// <summary>
             /// Normals with more than this component along the outer normal would push the box
@@ -425,8 +516,11 @@ namespace TF
             }
 
             /// <summary>
-            /// Tests one world-space triangle and returns the contacts it added; numc is the count
-            /// made so far, and nothing is added once it reaches TFCollision.NUMC_MASK.
+            /// Tests one world-space triangle and returns the change in the number of contacts (edge
+            /// contacts of earlier triangles dropped for lying on a face, see
+            /// removeInnerEdgeContacts, are taken off, so the sum over all triangles is the number
+            /// of contacts made); numc is the count made so far, and nothing is added once it
+            /// reaches TFCollision.NUMC_MASK. pos is on the box, side1 the triangle index.
             /// </summary>
             public int TestCollisionForSingleTriangle(int numc, int triIndex, Vector3[] tri)
             {
@@ -518,7 +612,7 @@ namespace TF
                 int added = 0;
                 if (bestTriEdge >= 0)
                 {
-                    added = edgeContact(triIndex, bestBoxAxis, bestTriEdge, bestNormal, bestDepth);
+                    added = edgePairContact(triIndex, bestBoxAxis, bestTriEdge, bestNormal, bestDepth);
                 }
                 else if (bestBoxAxis >= 0)
                 {
@@ -527,6 +621,10 @@ namespace TF
                 else
                 {
                     added = triangleFaceContacts(triIndex, n, planeOffset);
+                }
+                if (added > 0)
+                {
+                    added -= removeInnerEdgeContacts(contactGeoms, firstContact);
                 }
                 return added;
             }
@@ -614,12 +712,12 @@ namespace TF
                 {
                     depths.Add(planeOffset - Vector3.Dot(polygon[k], n));
                 }
-                return addContacts(triIndex, -n);
+                return addContacts(triIndex, -n, faceContact, false);
             }
 
             /// <summary>
             /// Box face chosen: the triangle is clipped to that face's slab; its points inside the
-            /// face are the contacts, on the triangle.
+            /// face give the contacts, moved out onto the face.
             /// </summary>
             int boxFaceContacts(int triIndex, int a, Vector3 normal)
             {
@@ -646,14 +744,14 @@ namespace TF
                 {
                     depths.Add(half[a] - s * polygon[k][a]);
                 }
-                return addContacts(triIndex, normal);
+                return addContacts(triIndex, normal, edgeContact, true);
             }
 
             /// <summary>
-            /// Edge pair chosen: one contact midway between the box edge along axis i that lies
-            /// furthest toward the triangle and triangle edge j.
+            /// Edge pair chosen: one contact on the box edge along axis i that lies furthest toward
+            /// the triangle, at its closest point to triangle edge j.
             /// </summary>
-            int edgeContact(int triIndex, int i, int j, Vector3 normal, float depth)
+            int edgePairContact(int triIndex, int i, int j, Vector3 normal, float depth)
             {
                 Vector3 edgeStart = Vector3.zero;
                 for (int k = 0; k < 3; k++)
@@ -669,10 +767,10 @@ namespace TF
                 Vector3 onBox, onTriangle;
                 closestPointsOfSegments(edgeStart, edgeEnd, p[j], p[(j + 1) % 3], out onBox, out onTriangle);
                 polygon.Clear();
-                polygon.Add((onBox + onTriangle) * 0.5f);
+                polygon.Add(onBox);
                 depths.Clear();
                 depths.Add(depth);
-                return addContacts(triIndex, normal);
+                return addContacts(triIndex, normal, edgeContact, false);
             }
 
             /// <summary>
@@ -703,11 +801,12 @@ namespace TF
             }
 
             /// <summary>
-            /// Adds the polygon points with positive depth as world-space contacts, at most
-            /// maxContactsPerTriangle of them: the deepest, then each time the point furthest from
-            /// those already taken.
+            /// Adds the polygon points with positive depth as world-space contacts of the given
+            /// kind, at most maxContactsPerTriangle of them: the deepest, then each time the point
+            /// furthest from those already taken. Points on the mesh are moved out onto the box by
+            /// their depth.
             /// </summary>
-            int addContacts(int triIndex, Vector3 normal)
+            int addContacts(int triIndex, Vector3 normal, int kind, bool onMesh)
             {
                 chosen.Clear();
                 int deepest = -1;
@@ -754,11 +853,17 @@ namespace TF
                 int added = 0;
                 for (int m = 0; m < chosen.Count; m++)
                 {
+                    Vector3 point = polygon[chosen[m]];
+                    if (onMesh)
+                    {
+                        point += normal * depths[chosen[m]];
+                    }
                     TFContactGeom contact = new TFContactGeom();
-                    contact.pos = centre + toWorldVector(polygon[chosen[m]]);
+                    contact.pos = centre + toWorldVector(point);
                     contact.normal = worldNormal;
                     contact.depth = depths[chosen[m]];
                     contact.side1 = triIndex;
+                    contact.side2 = kind;
                     if (addContact(contactGeoms, firstContact, contact))
                     {
                         added++;
