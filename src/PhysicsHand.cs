@@ -97,9 +97,9 @@ public class PhysicsHand : MonoBehaviour
         if (Input.GetMouseButtonDown(0))
         {
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
-            // The ray collider is placed at the camera and aimed along the mouse ray before
+            // The ray collider is placed at the ray's origin and aimed along the mouse ray before
             // testing against every engine collider.
-            transform.position = Camera.main.transform.position;
+            transform.position = ray.origin;
             transform.forward = ray.direction;
             currentDistance = float.MaxValue;
 

@@ -91,5 +91,29 @@ public class TFProfiler : Singleton<TFProfiler>
 		blocks.TryGetValue(name, out block);
 		block.End();
     }
+
+	float lastUpdateTime;
+	StringBuilder strBuilder = new StringBuilder();
+
+	void Update()
+	{
+		// Blocks roll over once a second, so BuildString's percent is of one second.
+		if (Time.realtimeSinceStartup - lastUpdateTime < 1)
+			return;
+		lastUpdateTime = Time.realtimeSinceStartup;
+		foreach (Block block in blocks.Values)
+			block.Update();
+	}
+
+	void OnGUI()
+	{
+		Rect rect = new Rect(20, 20, 1000, 100);
+		foreach (Block block in blocks.Values)
+		{
+			block.BuildString(strBuilder);
+			GUI.Label(rect, strBuilder.ToString());
+			rect.y += 15;
+		}
+	}
 }
 }
