@@ -250,38 +250,38 @@ namespace TF
 			
 			sum = 0.0f;
 			for (i = 0; i < cnt; ++i) {
-				sum += J.Array[J.Offset + i].J1l.x * J.Array[J.Offset + i].c;
+				sum += J.Array[J.Offset + i].Copy.J1l.x * J.Array[J.Offset + i].lambda;
 			}
 			A0.x = sum;
 			
 			sum = 0.0f;
 			for (i = 0; i < cnt; ++i) {
-				sum += J.Array[J.Offset + i].J1l.y * J.Array[J.Offset + i].c;
+				sum += J.Array[J.Offset + i].Copy.J1l.y * J.Array[J.Offset + i].lambda;
 			}
 			A0.y = sum;
 			
 			sum = 0.0f;
 			for (i = 0; i < cnt; ++i) {
-				sum += J.Array[J.Offset + i].J1l.z * J.Array[J.Offset + i].c;
+				sum += J.Array[J.Offset + i].Copy.J1l.z * J.Array[J.Offset + i].lambda;
 			}
 			A0.z = sum;
 			
 			// compute A1 = J1a*v 
 			sum = 0.0f;
 			for (i = 0; i < cnt; ++i) {
-				sum += J.Array[J.Offset + i].J1a.x * J.Array[J.Offset + i].c;
+				sum += J.Array[J.Offset + i].Copy.J1a.x * J.Array[J.Offset + i].lambda;
 			}
 			A1.x = sum;
 		 	
 			sum = 0.0f;
 		 	for(i = 0; i < cnt; ++i) {
-			   	sum += J.Array[J.Offset + i].J1a.y * J.Array[J.Offset + i].c;
+			   	sum += J.Array[J.Offset + i].Copy.J1a.y * J.Array[J.Offset + i].lambda;
 			}
 			A1.y = sum;
 			
 			sum = 0.0f;
 			for (i = 0; i < cnt; ++i) {
-				sum += J.Array[J.Offset + i].J1a.z * J.Array[J.Offset + i].c;
+				sum += J.Array[J.Offset + i].Copy.J1a.z * J.Array[J.Offset + i].lambda;
 			}
 			A1.z = sum;
 		}
@@ -299,38 +299,38 @@ namespace TF
 			// Compute A0 = J2l*v
 			sum = 0.0f;
 			for (i = 0; i < cnt; ++i) {
-				sum += J.Array[J.Offset + i].J2l.x * J.Array[J.Offset + i].c;
+				sum += J.Array[J.Offset + i].Copy.J2l.x * J.Array[J.Offset + i].lambda;
 			}
 			A0.x = sum;
 		 	
 			sum = 0.0f;
 			for (i = 0; i < cnt; ++i) {
-				sum += J.Array[J.Offset + i].J2l.y * J.Array[J.Offset + i].c;
+				sum += J.Array[J.Offset + i].Copy.J2l.y * J.Array[J.Offset + i].lambda;
 			}
 			A0.y = sum;
 			
 			sum = 0.0f;
 			for (i = 0; i < cnt; ++i) {
-				sum += J.Array[J.Offset + i].J2l.z * J.Array[J.Offset + i].c;
+				sum += J.Array[J.Offset + i].Copy.J2l.z * J.Array[J.Offset + i].lambda;
 			}
 			A0.z = sum;
 			
 			// Compute A1 = J2a*v
 			sum = 0.0f;
 			for (i = 0; i < cnt; ++i) {
-				sum += J.Array[J.Offset + i].J2a.x * J.Array[J.Offset + i].c;
+				sum += J.Array[J.Offset + i].Copy.J2a.x * J.Array[J.Offset + i].lambda;
 			}
 			A1.x = sum;
 			
 			sum = 0.0f;
 			for (i = 0; i < cnt; ++i) {
-				sum += J.Array[J.Offset + i].J2a.y * J.Array[J.Offset + i].c;
+				sum += J.Array[J.Offset + i].Copy.J2a.y * J.Array[J.Offset + i].lambda;
 			}
 			A1.y = sum;
 			
 			sum = 0.0f;
 			for (i = 0; i < cnt; ++i) {
-				sum += J.Array[J.Offset + i].J2a.z * J.Array[J.Offset + i].c;
+				sum += J.Array[J.Offset + i].Copy.J2a.z * J.Array[J.Offset + i].lambda;
 			}
 			A1.z = sum;
 		}
@@ -481,6 +481,8 @@ namespace TF
 						int b0_ = (joint[i].node0_.body != null) ? joint[i].node0_.body.tag : -1;
 						J[k].b1 = b1_;
 						J[k].b2 = b0_;
+						// The solver scales J in place; the feedback below reads this copy.
+						J[k].CopyJ();
 						k++;
 					}
 
@@ -528,7 +530,8 @@ namespace TF
    		 			}
    		 		}	
    		 		
-   		 		// Get the feedback 
+   		 		// Get the feedback: each body's share of J'*lambda, the force and torque the joint
+   		 		// applies (mended: it read the scaled J times the error c, never the copy and lambda).
    		 		for (int i = 0; i < nloOri; ++i) {
    		 			if (joint[i].feedback != null)
    		 			{

@@ -177,7 +177,8 @@ public class TFMass {
 	}
 	
 	public void SetTorus(float density, int direction, float r, float s) {
-		SetTorusTotal(Mathf.PI * s*s * (2.0f*Mathf.PI*r*r) * density, direction, r, s);
+		// volume: tube section π·s² times centre circle 2π·r (mended: it took 2π·r²)
+		SetTorusTotal(Mathf.PI * s*s * (2.0f*Mathf.PI*r) * density, direction, r, s);
 	}
 
 	public void SetSphereTotal(float total_mass, float radius) {
