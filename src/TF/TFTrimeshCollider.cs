@@ -367,6 +367,12 @@ namespace TF
             }
             bool onFace;
             Vector3 closest = closestPointOnTriangle(centre, tri[0], tri[1], tri[2], out onFace);
+            // A centre right above an edge or a vertex meets it at the face plane: that is a face
+            // contact, else no face contact would drop the slanted edges of coplanar neighbours.
+            if ((closest - (centre - normal * distance)).sqrMagnitude < sameContactDistance * sameContactDistance)
+            {
+                onFace = true;
+            }
             TFContactGeom contact = new TFContactGeom();
             if (onFace)
             {
