@@ -166,11 +166,14 @@ namespace TF
 				}
 
 				// Bounds are split across the body's contacts: mu 1 with 4 contacts gives ±0.25
-				// per row.
+				// per row. The pyramid scales mu by this contact's own normal force: no split.
 				J.Array[J.Offset + 1].lo = -contactInfo.surface.mu * oneOverNumContacts;
 				J.Array[J.Offset + 1].hi = contactInfo.surface.mu * oneOverNumContacts;
 				if ((contactInfo.surface.mode & TFSurfaceParameters.Mode.Approx1_1) != 0)
+				{
 					J.Array[J.Offset + 1].findex = 0;
+					J.Array[J.Offset + 1].hi = contactInfo.surface.mu;
+				}
 				// Slip replaces the cfm, so this friction row becomes soft.
 				if ((contactInfo.surface.mode & TFSurfaceParameters.Mode.Slip1) != 0)
 					J.Array[J.Offset + 1].cfm = contactInfo.surface.slip1;
@@ -180,27 +183,30 @@ namespace TF
 			float mu2 = (contactInfo.surface.mode & TFSurfaceParameters.Mode.AxisDependant) != 0 ? contactInfo.surface.mu2 : contactInfo.surface.mu;
 			if (mu2 > 0)
 			{
-				// second friction direction
-				J.Array[J.Offset + 2].cfm = this.cfm;
-				J.Array[J.Offset + 2].J1l = q;
-				J.Array[J.Offset + 2].J1a = Vector3.Cross(anchor1, q);
+				// second friction direction, on the next free row (row 1 when mu is 0)
+				J.Array[J.Offset + row].cfm = this.cfm;
+				J.Array[J.Offset + row].J1l = q;
+				J.Array[J.Offset + row].J1a = Vector3.Cross(anchor1, q);
 				if (node0_.body != null)
 				{
-					J.Array[J.Offset + 2].J2l = -q;
-					J.Array[J.Offset + 2].J2a = -Vector3.Cross(anchor2, q);
+					J.Array[J.Offset + row].J2l = -q;
+					J.Array[J.Offset + row].J2a = -Vector3.Cross(anchor2, q);
 				}
 
 				if ((contactInfo.surface.mode & TFSurfaceParameters.Mode.Motion2) != 0)
 				{
-					J.Array[J.Offset + 2].c = (contactInfo.surface.motion2);
+					J.Array[J.Offset + row].c = (contactInfo.surface.motion2);
 				}
 
-				J.Array[J.Offset + 2].lo = -mu2 * oneOverNumContacts;
-				J.Array[J.Offset + 2].hi = mu2 * oneOverNumContacts;
+				J.Array[J.Offset + row].lo = -mu2 * oneOverNumContacts;
+				J.Array[J.Offset + row].hi = mu2 * oneOverNumContacts;
 				if ((contactInfo.surface.mode & TFSurfaceParameters.Mode.Approx1_2) != 0)
-					J.Array[J.Offset + 2].findex = 0;
+				{
+					J.Array[J.Offset + row].findex = 0;
+					J.Array[J.Offset + row].hi = mu2;
+				}
 				if ((contactInfo.surface.mode & TFSurfaceParameters.Mode.Slip2) != 0)
-					J.Array[J.Offset + 2].cfm = contactInfo.surface.slip2;
+					J.Array[J.Offset + row].cfm = contactInfo.surface.slip2;
 				row++;
 			}
 

@@ -360,8 +360,8 @@ namespace TF {
 			TFContactGeom newContact = new TFContactGeom();
 			newContact.pos = ray1.transform.position + tfar * ray1.transform.forward;
 			newContact.normal = R_box1to2.GetColumn3(faceFar) * s[faceFar];
-			// For example, a ray of length 2 hitting at t = 0.5 gives a depth of 1.
-			newContact.depth = ray1.length * (1.0f - tfar);
+			// The depth is the part of the ray past the hit: length 2 hitting at t = 0.5 gives 1.5.
+			newContact.depth = ray1.length - tfar;
 			contacts.Add( newContact );
 			return 1 ;
 		}
@@ -401,7 +401,7 @@ namespace TF {
 			TFContactGeom newContact = new TFContactGeom();
 			newContact.pos = ray1.transform.position + alpha * ray1.transform.forward;
 			newContact.normal = sign * plane.normal;
-			newContact.depth = ray1.length * (1.0f - alpha);
+			newContact.depth = ray1.length - alpha;
 
 			contacts.Add( newContact );
 			return 1 ;
@@ -465,7 +465,7 @@ namespace TF {
 				s = 1;
 			}
 			newContact.normal = (s * (newContact.pos - sphere_pos)).normalized;
-			newContact.depth = ray.length * (1.0f - alphaContact);
+			newContact.depth = ray.length - alphaContact;
 			
 			contacts.Add( newContact );
 			return 1;
