@@ -30,7 +30,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool started;
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -40,51 +39,23 @@ namespace UnityEngine
             co.Step();
             return co;
         }
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo mi = Messages.Find(GetType(), methodName, 0);
-            if (mi == null) return null;
-            return StartCoroutine((IEnumerator)mi.Invoke(this, BindingFlags.DoNotWrapExceptions, null, null, null));
-        }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in Host.coroutines) if (c.owner == this && c.Root == routine) c.done = true;
-        }
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in Host.coroutines) if (ReferenceEquals(c.owner, this)) c.done = true;
-        }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
-    public class YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
+    public sealed class WaitForEndOfFrame { }
 
     /// <summary>A running coroutine: a stack of enumerators and what the top one waits for.</summary>
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
-        internal enum Wait { None, NextFrame, EndOfFrame, FixedUpdate, Seconds, Other }
+        internal enum Wait { None, NextFrame, EndOfFrame }
         internal readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal IEnumerator Root;
         internal bool done;
         internal Wait wait;
         internal int waitFrame;
-        internal float waitUntil;
-        internal Coroutine waitFor;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            Root = routine;
             stack.Push(routine);
         }
 
@@ -100,17 +71,10 @@ namespace UnityEngine
                 object y = top.Current;
                 if (y == null) { wait = Wait.NextFrame; waitFrame = Time.frameCount; return; }
                 if (y is WaitForEndOfFrame) { wait = Wait.EndOfFrame; return; }
-                if (y is WaitForFixedUpdate) { wait = Wait.FixedUpdate; return; }
-                if (y is WaitForSeconds ws) { wait = Wait.Seconds; waitUntil = Time.time + ws.seconds; waitFrame = Time.frameCount; return; }
-                if (y is Coroutine c) { if (c.done) continue; wait = Wait.Other; waitFor = c; return; }
-                if (y is IEnumerator nested) { stack.Push(nested); continue; }
                 wait = Wait.NextFrame; waitFrame = Time.frameCount; return;
             }
         }
     }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
 
     /// <summary>Finds and sends Unity messages (methods looked up by name, any access, any base class).</summary>
     internal static class Messages
@@ -148,8 +112,7 @@ namespace UnityEngine
             MethodInfo mi = Find(target.GetType(), name, args.Length);
             if (mi == null) return;
             object[] a = mi.GetParameters().Length == 0 ? null : args;
-            object result = mi.Invoke(target, BindingFlags.DoNotWrapExceptions, null, a, null);
-            if (result is IEnumerator e && target is MonoBehaviour mb && !mb.destroyed) mb.StartCoroutine(e);
+            mi.Invoke(target, BindingFlags.DoNotWrapExceptions, null, a, null);
         }
 
         /// <summary>Sends to every live MonoBehaviour on the object.</summary>

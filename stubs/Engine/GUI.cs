@@ -20,10 +20,6 @@ namespace UnityEngine
         public static readonly List<GUIRecord> drawn = new List<GUIRecord>();
 
         public static Color color { get; set; } = new Color(1, 1, 1, 1);
-        public static Color backgroundColor { get; set; } = new Color(1, 1, 1, 1);
-        public static Color contentColor { get; set; } = new Color(1, 1, 1, 1);
-        public static bool enabled { get; set; } = true;
-        public static int depth { get; set; }
 
         static void Record(string kind, Rect r, string text, Texture tex)
         {
@@ -37,10 +33,7 @@ namespace UnityEngine
         internal static void BeginPass()
         {
             color = new Color(1, 1, 1, 1);
-            backgroundColor = new Color(1, 1, 1, 1);
-            contentColor = new Color(1, 1, 1, 1);
-            enabled = true;
         }
-        internal static void ResetAll() { drawn.Clear(); BeginPass(); depth = 0; }
+        internal static void ResetAll() { drawn.Clear(); BeginPass(); }
     }
 }

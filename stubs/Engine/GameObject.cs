@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine (game objects and components), written for this project from its callers.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -9,7 +8,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         readonly Transform transformComponent;
-        bool active = true;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name)
@@ -18,31 +16,18 @@ namespace UnityEngine
             transformComponent = (Transform)CreateComponent(typeof(Transform));
             Host.Register(this);
         }
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
 
         public Transform transform { get { return transformComponent; } }
-        public GameObject gameObject { get { return this; } }
         public int layer { get; set; }
-        public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string t) { return tag == t; }
 
-        public bool activeSelf { get { return active; } }
         public bool activeInHierarchy
         {
             get
             {
-                if (!active || destroyed) return false;
+                if (destroyed) return false;
                 Transform p = transformComponent.parent;
                 return ReferenceEquals(p, null) || p.gameObject.activeInHierarchy;
             }
-        }
-        public void SetActive(bool value)
-        {
-            if (value == active) return;
-            Host.ChangeActivation(this, () => { active = value; });
         }
 
         Component CreateComponent(Type type)
@@ -89,27 +74,12 @@ namespace UnityEngine
                 if (!c.destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public T[] GetComponents<T>()
-        {
-            var list = new List<T>();
-            foreach (Component c in components)
-                if (!c.destroyed && c is T t) list.Add(t);
-            return list.ToArray();
-        }
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (Component c in components)
-                if (!c.destroyed && type.IsInstanceOfType(c)) list.Add(c);
-            return list.ToArray();
-        }
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             Component c = FindInChildren(this, typeof(T), includeInactive);
             return c == null ? default(T) : (T)(object)c;
         }
-        public Component GetComponentInChildren(Type type) { return FindInChildren(this, type, false); }
         static Component FindInChildren(GameObject go, Type type, bool includeInactive)
         {
             if (!includeInactive && !go.activeInHierarchy) return null;
@@ -121,28 +91,6 @@ namespace UnityEngine
                 if (c != null) return c;
             }
             return null;
-        }
-        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            CollectInChildren(this, includeInactive, list);
-            return list.ToArray();
-        }
-        static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> list)
-        {
-            if (!includeInactive && !go.activeInHierarchy) return;
-            list.AddRange(go.GetComponents<T>());
-            foreach (Transform child in go.transform.children) CollectInChildren(child.gameObject, includeInactive, list);
-        }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; !ReferenceEquals(t, null); t = t.parent)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default(T);
         }
 
         internal void RemoveComponent(Component c) { components.Remove(c); }
@@ -162,17 +110,7 @@ namespace UnityEngine
             get { return ReferenceEquals(owner, null) ? "" : owner.name; }
             set { if (!ReferenceEquals(owner, null)) owner.name = value; }
         }
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
-        public bool CompareTag(string t) { return owner.CompareTag(t); }
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
-        public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
-        public Component[] GetComponents(Type type) { return owner.GetComponents(type); }
-        public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
-        public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
     }
 }

@@ -18,11 +18,8 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<MonoBehaviour> pendingStarts = new List<MonoBehaviour>();
-        static readonly List<(Object obj, float due)> pendingDestroys = new List<(Object obj, float due)>();
+        static readonly List<Object> pendingDestroys = new List<Object>();
         internal static bool inFixedStep;
-
-        /// <summary>Live GameObjects in creation order.</summary>
-        public static IReadOnlyList<GameObject> gameObjects { get { return objects; } }
 
         internal static void Register(GameObject go) { objects.Add(go); }
         internal static void QueueStart(MonoBehaviour mb) { pendingStarts.Add(mb); }
@@ -42,7 +39,6 @@ namespace UnityEngine
             {
                 foreach (MonoBehaviour mb in Behaviours()) if (mb.IsLive) Messages.Send(mb, "FixedUpdate");
                 Physics.Step(Time.fixedDeltaTime);
-                ResumeCoroutines(Coroutine.Wait.FixedUpdate);
             }
             finally { inFixedStep = false; }
 
@@ -50,14 +46,10 @@ namespace UnityEngine
             Time.unscaledDeltaTimeValue = frameTime;
             Time.deltaTimeValue = Math.Min(frameTime * Time.timeScale, Time.maximumDeltaTime);
             Time.timeValue += Time.deltaTimeValue;
-            Time.unscaledTimeValue += frameTime;
-            Time.smoothDeltaTimeValue = Time.frameCount == 0 ? Time.deltaTimeValue : Time.smoothDeltaTimeValue * 0.8f + Time.deltaTimeValue * 0.2f;
             Time.frameCountValue++;
 
             foreach (MonoBehaviour mb in Behaviours()) if (mb.IsLive) Messages.Send(mb, "Update");
             ResumeCoroutines(Coroutine.Wait.NextFrame);
-            ResumeCoroutines(Coroutine.Wait.Seconds);
-            ResumeCoroutines(Coroutine.Wait.Other);
             foreach (MonoBehaviour mb in Behaviours()) if (mb.IsLive) Messages.Send(mb, "LateUpdate");
 
             GUI.drawn.Clear();
@@ -100,8 +92,6 @@ namespace UnityEngine
                 switch (kind)
                 {
                     case Coroutine.Wait.NextFrame: if (c.waitFrame >= Time.frameCount) continue; break;
-                    case Coroutine.Wait.Seconds: if (c.waitFrame >= Time.frameCount || Time.time < c.waitUntil) continue; break;
-                    case Coroutine.Wait.Other: if (!c.waitFor.done) continue; break;
                 }
                 c.Step();
             }
@@ -114,14 +104,6 @@ namespace UnityEngine
             foreach (GameObject go in objects)
                 foreach (Component c in go.components)
                     if (c is MonoBehaviour mb) list.Add(mb);
-            return list;
-        }
-        internal static List<Component> AllComponents(bool includeInactive)
-        {
-            var list = new List<Component>();
-            foreach (GameObject go in objects)
-                if (includeInactive || go.activeInHierarchy)
-                    foreach (Component c in go.components) if (!c.destroyed) list.Add(c);
             return list;
         }
 
@@ -158,22 +140,20 @@ namespace UnityEngine
         }
 
         // ---------------- destruction ----------------
-        internal static void QueueDestroy(Object obj, float delay = 0f)
+        internal static void QueueDestroy(Object obj)
         {
             if (!Object.IsAlive(obj)) return;
             if (obj is Transform) { Debug.LogError("Destroying the Transform component is not allowed; destroy the GameObject instead."); return; }
-            pendingDestroys.Add((obj, delay > 0f ? Time.time + delay : float.NegativeInfinity));
+            pendingDestroys.Add(obj);
         }
 
-        /// <summary>Destroys what is due: Destroy(obj) at the end of this frame, Destroy(obj, t) once Time.time reaches it.</summary>
+        /// <summary>Destroys what Destroy(obj) queued, at the end of this frame.</summary>
         static void ProcessDestroys()
         {
-            while (true)
+            while (pendingDestroys.Count > 0)
             {
-                int i = pendingDestroys.FindIndex(e => e.due <= Time.time || !Object.IsAlive(e.obj));
-                if (i < 0) return;
-                Object o = pendingDestroys[i].obj;
-                pendingDestroys.RemoveAt(i);
+                Object o = pendingDestroys[0];
+                pendingDestroys.RemoveAt(0);
                 DestroyNow(o);
             }
         }
@@ -247,8 +227,6 @@ namespace UnityEngine
             GUILayout.ResetAll();
             UnityEditor.AssetDatabase.ResetAll();
             Debug.lines.Clear();
-            Screen.width = 1024;
-            Screen.height = 768;
             Application.ResetDataPath();
             Physics.ResetAll();
             frameTime = 0.02f;

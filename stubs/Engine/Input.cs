@@ -12,17 +12,16 @@ namespace UnityEngine
     {
         sealed class Pressable<T>
         {
-            readonly HashSet<T> held = new HashSet<T>(), down = new HashSet<T>(), up = new HashSet<T>();
+            readonly HashSet<T> held = new HashSet<T>(), down = new HashSet<T>();
             public void Set(T k, bool pressed)
             {
                 if (pressed) { if (held.Add(k)) down.Add(k); }
-                else if (held.Remove(k)) up.Add(k);
+                else held.Remove(k);
             }
             public bool Held(T k) { return held.Contains(k); }
             public bool Down(T k) { return down.Contains(k); }
-            public bool Up(T k) { return up.Contains(k); }
-            public void EndFrame() { down.Clear(); up.Clear(); }
-            public void Clear() { held.Clear(); down.Clear(); up.Clear(); }
+            public void EndFrame() { down.Clear(); }
+            public void Clear() { held.Clear(); down.Clear(); }
         }
 
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
@@ -40,16 +39,10 @@ namespace UnityEngine
 
         // ---- script side ----
         public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
-        public static bool GetButton(string buttonName) { return buttons.Held(buttonName); }
         public static bool GetButtonDown(string buttonName) { return buttons.Down(buttonName); }
-        public static bool GetButtonUp(string buttonName) { return buttons.Up(buttonName); }
         public static bool GetKey(KeyCode key) { return keys.Held(key); }
-        public static bool GetKeyDown(KeyCode key) { return keys.Down(key); }
-        public static bool GetKeyUp(KeyCode key) { return keys.Up(key); }
         public static bool GetMouseButton(int button) { return mouse.Held(button); }
         public static bool GetMouseButtonDown(int button) { return mouse.Down(button); }
-        public static bool GetMouseButtonUp(int button) { return mouse.Up(button); }
 
         internal static void EndFrame() { buttons.EndFrame(); keys.EndFrame(); mouse.EndFrame(); }
         internal static void ResetAll()

@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine (base objects, null semantics, Destroy), written for this project from its callers.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -39,24 +38,8 @@ namespace UnityEngine
         public override int GetHashCode() { return instanceId; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
-        /// <summary>Destroys obj at the end of the current frame (or once Time.time has advanced by t); see Host.</summary>
+        /// <summary>Destroys obj at the end of the current frame; see Host.</summary>
         public static void Destroy(Object obj) { Host.QueueDestroy(obj); }
-        public static void Destroy(Object obj, float t) { Host.QueueDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { Host.DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { Host.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object target) { }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (Object o in Host.AllComponents(false)) if (o is T t) return t;
-            return null;
-        }
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            var list = new List<T>();
-            foreach (Object o in Host.AllComponents(false)) if (o is T t) list.Add(t);
-            return list.ToArray();
-        }
     }
 
     public class ScriptableObject : Object

@@ -4,26 +4,19 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
-
     public struct RaycastHit
     {
         public Collider collider { get; set; }
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = ~0;
-        public const int IgnoreRaycastLayer = 1 << 2;
 
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
+        public static Vector3 gravity { get; } = new Vector3(0f, -9.81f, 0f);
+        public static bool queriesHitTriggers { get; } = true;
 
         struct Pair : IEquatable<Pair>
         {
@@ -40,8 +33,6 @@ namespace UnityEngine
 
         internal static void ResetAll()
         {
-            gravity = new Vector3(0f, -9.81f, 0f);
-            queriesHitTriggers = true;
             touching = new List<Pair>();
         }
 
@@ -105,9 +96,7 @@ namespace UnityEngine
         }
 
         // ---- queries ----
-        public static RaycastHit[] RaycastAll(Ray ray) { return RaycastAll(ray, float.PositiveInfinity, DefaultRaycastLayers); }
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) { return RaycastAll(ray, maxDistance, DefaultRaycastLayers); }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance) { return RaycastAll(new Ray(origin, direction), maxDistance, DefaultRaycastLayers); }
         /// <summary>Hits against enabled colliders' world bounds (slab test), nearest first; rays starting inside a collider miss it.</summary>
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
         {
@@ -137,22 +126,10 @@ namespace UnityEngine
                     if (tmin > tmax) miss = true;
                 }
                 if (miss || axis < 0 || tmin < 0f || tmin > maxDistance) continue;
-                float sign = (axis == 0 ? d.x : axis == 1 ? d.y : d.z) > 0 ? -1f : 1f;
-                Vector3 n = axis == 0 ? new Vector3(sign, 0, 0) : axis == 1 ? new Vector3(0, sign, 0) : new Vector3(0, 0, sign);
-                hits.Add(new RaycastHit { collider = c, point = o + d * tmin, normal = n, distance = tmin });
+                hits.Add(new RaycastHit { collider = c, point = o + d * tmin, distance = tmin });
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits.ToArray();
-        }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask);
-            hitInfo = hits.Length > 0 ? hits[0] : default(RaycastHit);
-            return hits.Length > 0;
-        }
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return RaycastAll(ray, maxDistance, layerMask).Length > 0;
         }
     }
 
@@ -196,7 +173,7 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; } = new Vector3(0, 0, 0);
+        public Vector3 center { get; } = new Vector3(0, 0, 0);
         public Vector3 size { get; set; } = new Vector3(1, 1, 1);
         internal override void WorldMinMax(out Vector3 min, out Vector3 max)
         {
@@ -212,7 +189,7 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; } = new Vector3(0, 0, 0);
+        public Vector3 center { get; } = new Vector3(0, 0, 0);
         public float radius { get; set; } = 0.5f;
         internal override void WorldMinMax(out Vector3 min, out Vector3 max)
         {
@@ -225,11 +202,11 @@ namespace UnityEngine
 
     public class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; } = new Vector3(0, 0, 0);
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
+        public Vector3 center { get; } = new Vector3(0, 0, 0);
+        public float radius { get; } = 0.5f;
+        public float height { get; } = 2f;
         /// <summary>0 = X, 1 = Y, 2 = Z.</summary>
-        public int direction { get; set; } = 1;
+        public int direction { get; } = 1;
         internal override void WorldMinMax(out Vector3 min, out Vector3 max)
         {
             Vector3 s = transform.lossyScale;
@@ -254,28 +231,22 @@ namespace UnityEngine
         Vector3 velocityValue, angularVelocityValue;
         Vector3 force, torque, angularAcceleration;
         bool forceAdded, sleeping;
-        bool tensorSet;
-        Vector3 tensor;
 
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
-        public float maxAngularVelocity { get; set; } = 7f;
-        public float mass { get { return massValue; } set { massValue = Math.Max(1e-7f, value); } }
-        public Vector3 velocity { get { return velocityValue; } set { velocityValue = value; if (Sq(value) > 0f) sleeping = false; } }
-        public Vector3 angularVelocity { get { return angularVelocityValue; } set { angularVelocityValue = value; if (Sq(value) > 0f) sleeping = false; } }
-        /// <summary>Local-space centre of mass (default the origin).</summary>
-        public Vector3 centerOfMass { get; set; }
+        public float drag { get; }
+        public float angularDrag { get; } = 0.05f;
+        public float maxAngularVelocity { get; } = 7f;
+        public float mass { get { return massValue; } }
+        /// <summary>Local-space centre of mass (the origin).</summary>
+        public Vector3 centerOfMass { get; }
         public Vector3 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
-        public Quaternion inertiaTensorRotation { get; set; } = new Quaternion(0, 0, 0, 1);
-        /// <summary>Diagonal inertia; until set, derived from the first box or sphere collider (else a unit cube).</summary>
+        public Quaternion inertiaTensorRotation { get; } = new Quaternion(0, 0, 0, 1);
+        /// <summary>Diagonal inertia, derived from the first box or sphere collider (else a unit cube).</summary>
         public Vector3 inertiaTensor
         {
-            get { return tensorSet ? tensor : DefaultTensor(); }
-            set { tensor = value; tensorSet = true; }
+            get { return DefaultTensor(); }
         }
-        public void ResetInertiaTensor() { tensorSet = false; }
 
         Vector3 DefaultTensor()
         {
@@ -301,41 +272,21 @@ namespace UnityEngine
         static float Sq(Vector3 v) { return v.x * v.x + v.y * v.y + v.z * v.z; }
         static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
 
-        public void AddForce(Vector3 f) { AddForce(f, ForceMode.Force); }
-        public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z), ForceMode.Force); }
-        public void AddForce(Vector3 f, ForceMode mode)
+        public void AddForce(Vector3 f)
         {
             Wake();
-            switch (mode)
-            {
-                case ForceMode.Force: force += f; break;
-                case ForceMode.Acceleration: force += f * massValue; break;
-                case ForceMode.Impulse: if (!isKinematic) velocityValue += f * (1f / massValue); break;
-                case ForceMode.VelocityChange: if (!isKinematic) velocityValue += f; break;
-            }
+            force += f;
         }
-        public void AddRelativeForce(Vector3 f) { AddForce(transform.TransformDirection(f), ForceMode.Force); }
-        public void AddRelativeForce(Vector3 f, ForceMode mode) { AddForce(transform.TransformDirection(f), mode); }
-        public void AddTorque(Vector3 t) { AddTorque(t, ForceMode.Force); }
-        public void AddTorque(Vector3 t, ForceMode mode)
+        public void AddTorque(Vector3 t)
         {
             Wake();
-            switch (mode)
-            {
-                case ForceMode.Force: torque += t; break;
-                case ForceMode.Acceleration: angularAcceleration += t; break;
-                case ForceMode.Impulse: if (!isKinematic) angularVelocityValue += WorldInvInertia(t); break;
-                case ForceMode.VelocityChange: if (!isKinematic) angularVelocityValue += t; break;
-            }
+            torque += t;
         }
-        public void AddRelativeTorque(Vector3 t) { AddTorque(transform.TransformDirection(t), ForceMode.Force); }
-        public void AddRelativeTorque(Vector3 t, ForceMode mode) { AddTorque(transform.TransformDirection(t), mode); }
         /// <summary>Force at a world point: the force plus the torque about the centre of mass.</summary>
-        public void AddForceAtPosition(Vector3 f, Vector3 position) { AddForceAtPosition(f, position, ForceMode.Force); }
-        public void AddForceAtPosition(Vector3 f, Vector3 position, ForceMode mode)
+        public void AddForceAtPosition(Vector3 f, Vector3 position)
         {
-            AddForce(f, mode);
-            AddTorque(Cross(position - worldCenterOfMass, f), mode);
+            AddForce(f);
+            AddTorque(Cross(position - worldCenterOfMass, f));
         }
         public Vector3 GetPointVelocity(Vector3 worldPoint)
         {
@@ -344,14 +295,7 @@ namespace UnityEngine
         public Vector3 GetRelativePointVelocity(Vector3 relativePoint) { return GetPointVelocity(transform.TransformPoint(relativePoint)); }
 
         public bool IsSleeping() { return sleeping; }
-        public void Sleep() { sleeping = true; velocityValue = new Vector3(0, 0, 0); angularVelocityValue = new Vector3(0, 0, 0); force = torque = new Vector3(0, 0, 0); }
-        public void WakeUp() { sleeping = false; }
         void Wake() { sleeping = false; forceAdded = true; }
-
-        public void MovePosition(Vector3 p) { transform.position = p; }
-        public void MoveRotation(Quaternion q) { transform.rotation = q; }
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
         /// <summary>Inverse world inertia applied to a world vector (diagonal tensor in the body frame).</summary>
         Vector3 WorldInvInertia(Vector3 w)

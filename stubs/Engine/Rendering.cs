@@ -9,12 +9,7 @@ namespace UnityEngine
         Mesh shared;
         bool ownsInstance;
 
-        public Mesh sharedMesh
-        {
-            get { return shared; }
-            set { shared = value; ownsInstance = false; }
-        }
-        /// <summary>The first read gives this filter its own copy of sharedMesh, as Unity does.</summary>
+        /// <summary>The first read gives this filter its own copy of the shared mesh, as Unity does.</summary>
         public Mesh mesh
         {
             get
@@ -53,9 +48,7 @@ namespace UnityEngine
                 }
                 return shared;
             }
-            set { shared = value; ownsInstance = true; }
         }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
     }
 
     public class MeshRenderer : Renderer { }
@@ -64,11 +57,6 @@ namespace UnityEngine
     {
         readonly List<Vector3> points = new List<Vector3> { new Vector3(0, 0, 0), new Vector3(0, 0, 1) };
         public bool useWorldSpace { get; set; } = true;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public Color startColor { get; set; } = new Color(1, 1, 1, 1);
-        public Color endColor { get; set; } = new Color(1, 1, 1, 1);
         public int positionCount
         {
             get { return points.Count; }
@@ -89,28 +77,15 @@ namespace UnityEngine
             if (index < 0 || index >= points.Count) return new Vector3(0, 0, 0);
             return points[index];
         }
-        public void SetPositions(Vector3[] positions)
-        {
-            for (int i = 0; i < positions.Length && i < points.Count; i++) points[i] = positions[i];
-        }
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, points.Count);
-            for (int i = 0; i < n; i++) positions[i] = points[i];
-            return n;
-        }
     }
 
     public class Camera : Behaviour
     {
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
+        public float fieldOfView { get; } = 60f;
+        public float nearClipPlane { get; } = 0.3f;
+        public bool orthographic { get; }
+        public float orthographicSize { get; } = 5f;
         public float aspect { get { return Screen.height == 0 ? 1f : (float)Screen.width / Screen.height; } }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
 
         /// <summary>The first enabled camera on an active object, in creation order.</summary>
         public static Camera main

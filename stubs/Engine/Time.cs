@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public static class Time
     {
-        internal static float deltaTimeValue, unscaledDeltaTimeValue, smoothDeltaTimeValue, timeValue, unscaledTimeValue, fixedTimeValue;
+        internal static float deltaTimeValue, unscaledDeltaTimeValue, timeValue, fixedTimeValue;
         internal static int frameCountValue;
         internal static double realTimeOffset;
         static Stopwatch clock = Stopwatch.StartNew();
@@ -17,20 +17,14 @@ namespace UnityEngine
         /// <summary>Inside FixedUpdate this is fixedDeltaTime, as in Unity.</summary>
         public static float deltaTime { get { return Host.inFixedStep ? fixedDeltaTime : deltaTimeValue; } }
         public static float unscaledDeltaTime { get { return unscaledDeltaTimeValue; } }
-        public static float smoothDeltaTime { get { return smoothDeltaTimeValue; } }
-        public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
         /// <summary>Inside FixedUpdate this is fixedTime, as in Unity.</summary>
         public static float time { get { return Host.inFixedStep ? fixedTimeValue : timeValue; } }
-        public static float unscaledTime { get { return unscaledTimeValue; } }
-        public static float fixedTime { get { return fixedTimeValue; } }
         public static int frameCount { get { return frameCountValue; } }
         public static float realtimeSinceStartup { get { return (float)(clock.Elapsed.TotalSeconds + realTimeOffset); } }
-        public static double realtimeSinceStartupAsDouble { get { return clock.Elapsed.TotalSeconds + realTimeOffset; } }
-        public static bool inFixedTimeStep { get { return Host.inFixedStep; } }
 
         internal static void ResetAll()
         {
-            deltaTimeValue = unscaledDeltaTimeValue = smoothDeltaTimeValue = timeValue = unscaledTimeValue = fixedTimeValue = 0f;
+            deltaTimeValue = unscaledDeltaTimeValue = timeValue = fixedTimeValue = 0f;
             frameCountValue = 0;
             realTimeOffset = 0;
             clock = Stopwatch.StartNew();

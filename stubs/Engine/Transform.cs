@@ -19,7 +19,6 @@ namespace UnityEngine
             get { return parentTransform; }
             set { SetParent(value, true); }
         }
-        public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, null) ? ReferenceEquals(parentTransform, null) : ReferenceEquals(p, parentTransform)) return;
@@ -64,32 +63,12 @@ namespace UnityEngine
         }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
-        public Transform root
-        {
-            get { Transform t = this; while (!ReferenceEquals(t.parentTransform, null)) t = t.parentTransform; return t; }
-        }
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; !ReferenceEquals(t, null); t = t.parentTransform) if (ReferenceEquals(t, p)) return true;
-            return false;
-        }
-        public Transform Find(string n)
-        {
-            foreach (Transform c in children) if (c.name == n) return c;
-            return null;
-        }
-        public int GetSiblingIndex() { return ReferenceEquals(parentTransform, null) ? 0 : parentTransform.children.IndexOf(this); }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
         // ---- local pose ----
         public Vector3 localPosition { get { return lp; } set { lp = value; } }
         public Quaternion localRotation { get { return lr; } set { lr = Norm(value); } }
         public Vector3 localScale { get { return ls; } set { ls = value; } }
-        public Vector3 localEulerAngles
-        {
-            get { return lr.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
 
         // ---- world pose ----
         public Vector3 position
@@ -119,40 +98,24 @@ namespace UnityEngine
             set { rotation = Quaternion.LookRotation(value); }
         }
 
-        public void Translate(Vector3 translation) { position = position + TransformDirection(translation); }
-        public void Rotate(Vector3 eulers) { localRotation = lr * Quaternion.Euler(eulers); }
-        public void LookAt(Vector3 worldPosition) { forward = worldPosition - position; }
-        public void LookAt(Transform target) { LookAt(target.position); }
-
         // ---- conversions (exact under scale: applied level by level) ----
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 v = lr * Mul(ls, p) + lp;
             return ReferenceEquals(parentTransform, null) ? v : parentTransform.TransformPoint(v);
         }
-        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 v = ReferenceEquals(parentTransform, null) ? p : parentTransform.InverseTransformPoint(p);
             return Div(Quaternion.Inverse(lr) * (v - lp), ls);
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
         public Vector3 TransformVector(Vector3 v)
         {
             Vector3 r = lr * Mul(ls, v);
             return ReferenceEquals(parentTransform, null) ? r : parentTransform.TransformVector(r);
         }
-        public Vector3 TransformVector(float x, float y, float z) { return TransformVector(new Vector3(x, y, z)); }
-        public Vector3 InverseTransformVector(Vector3 v)
-        {
-            Vector3 r = ReferenceEquals(parentTransform, null) ? v : parentTransform.InverseTransformVector(v);
-            return Div(Quaternion.Inverse(lr) * r, ls);
-        }
-        public Vector3 InverseTransformVector(float x, float y, float z) { return InverseTransformVector(new Vector3(x, y, z)); }
 
         public Matrix4x4 localToWorldMatrix
         {

@@ -35,9 +35,6 @@ namespace UnityEngine
                 (xz - wy) * v.x + (yz + wx) * v.y + (1 - (xx + yy)) * v.z);
         }
 
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
         /// <summary>Angle in degrees between two rotations.</summary>
@@ -91,7 +88,6 @@ namespace UnityEngine
                 const double r2d = 180.0 / Math.PI;
                 return new Vector3(Wrap360(ax * r2d), Wrap360(ay * r2d), Wrap360(az * r2d));
             }
-            set { this = Euler(value.x, value.y, value.z); }
         }
 
         private static float Wrap360(double a)
@@ -166,8 +162,6 @@ namespace UnityEngine
                 return m < 1e-30f ? identity : new Quaternion(x / m, y / m, z / m, w / m);
             }
         }
-
-        public void Normalize() { this = normalized; }
 
         public bool Equals(Quaternion o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
         public override bool Equals(object o) => o is Quaternion q && Equals(q);
