@@ -26,7 +26,7 @@ public class ContactScaleSleepTests : Scene
             case 'b': go.AddComponent<BoxCollider>(); go.AddComponent<TFBoxCollider>(); break;
             case 'w': go.AddComponent<SphereCollider>(); go.AddComponent<TFWheelCollider>(); break;
             case 'r':
-                go.transform.rotation = Quaternion.LookRotation(dynamic ? Vector3.down : Vector3.up);
+                go.transform.rotation = Quaternion.LookRotation(dynamic ? -Vector3.up : Vector3.up);
                 BoxCollider host = go.AddComponent<BoxCollider>();
                 host.center = new Vector3(0, 0, 1);
                 host.size = new Vector3(0.1f, 0.1f, 2);
@@ -255,10 +255,10 @@ public class ContactScaleSleepTests : Scene
         Ground();
         GameObject box = Box(new Vector3(0, 0.5f, 0), Vector3.one, Quaternion.identity);
         Host.Run(5);
-        box.SetActive(false);
+        Object.Destroy(box);
         Host.Run(5);
 
-        System.Func<int> contacts = () => Host.gameObjects.Count(g => g.name.StartsWith("Contact "));
+        System.Func<int> contacts = () => engine.transform.GetChild(0).childCount;
         System.Collections.IList collisions = (System.Collections.IList)Internal(engine, "collisionsPool");
         Assert.Equal(4, contacts());
         Assert.Single(collisions);

@@ -173,7 +173,7 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; } = new Vector3(0, 0, 0);
+        public Vector3 center { get; set; } = new Vector3(0, 0, 0);
         public Vector3 size { get; set; } = new Vector3(1, 1, 1);
         internal override void WorldMinMax(out Vector3 min, out Vector3 max)
         {

@@ -9,7 +9,12 @@ namespace UnityEngine
         Mesh shared;
         bool ownsInstance;
 
-        /// <summary>The first read gives this filter its own copy of the shared mesh, as Unity does.</summary>
+        public Mesh sharedMesh
+        {
+            get { return shared; }
+            set { shared = value; ownsInstance = false; }
+        }
+        /// <summary>The first read gives this filter its own copy of sharedMesh, as Unity does.</summary>
         public Mesh mesh
         {
             get
