@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEditor;
 using UnityEngine;
 using TF;
@@ -53,6 +55,23 @@ public class EditorTests : Scene
     }
 
     [Fact]
+    public void TerrainInspectorEmptiesTheMeshesLeftFromALargerMap()
+    {
+        // 110 x 110 flat cells need 71286 vertices: two mesh assets of at most 65000
+        TFTerrainData terrain = ScriptableObject.CreateInstance<TFTerrainData>();
+        terrain.heightMap = new Texture2D(110, 110);
+        Press(terrain, "Create From Texture (flat)");
+        Mesh second = AssetDatabase.LoadAssetAtPath<Mesh>("Assets/TheForce/terrain/terrainMesh001.asset");
+        Assert.Equal(71286 - 65004, second.vertexCount);
+
+        terrain.heightMap = new Texture2D(3, 2);
+        Press(terrain, "Create From Texture (flat)");
+        Assert.Equal(12, AssetDatabase.LoadAssetAtPath<Mesh>("Assets/TheForce/terrain/terrainMesh000.asset").vertexCount);
+        Assert.Equal(0, second.vertexCount);
+        Assert.Empty(second.triangles);
+    }
+
+    [Fact]
     public void TrimeshInspectorSortsTrianglesIntoCellsAndTintsTheMesh()
     {
         // two small triangles at opposite corners of an 8-unit cube, each with its own vertices
@@ -67,6 +86,24 @@ public class EditorTests : Scene
         Assert.Equal(new[] { 0 }, trimesh.GetTouchedPrimitives(new Bounds(Vector3.zero, Vector3.one)));
         Assert.Equal(new[] { 1 }, trimesh.GetTouchedPrimitives(new Bounds(new Vector3(8, 8, 8), Vector3.one)));
         Assert.Empty(trimesh.GetTouchedPrimitives(new Bounds(new Vector3(4, 4, 4), Vector3.one)));
+        // a load keeps only the serialized fields; the host's OnAfterDeserialize rebuilds the rest
+        TFTrimeshData loaded = ScriptableObject.CreateInstance<TFTrimeshData>();
+        loaded.vertices = trimesh.vertices;
+        loaded.meshMin = trimesh.meshMin;
+        loaded.size = trimesh.size;
+        loaded.triangles = trimesh.triangles.Select(t => new TFTrimeshData.Triangle { i0 = t.i0, i1 = t.i1, i2 = t.i2 }).ToArray();
+        loaded.cells = trimesh.cells.Select(c =>
+        {
+            var cell = (TFTrimeshData.Cell)RuntimeHelpers.GetUninitializedObject(typeof(TFTrimeshData.Cell));
+            cell.address = c.address;
+            cell.triangles = c.triangles;
+            cell.childrenIndices = c.childrenIndices;
+            return cell;
+        }).ToList();
+        ((ISerializationCallbackReceiver)loaded).OnAfterDeserialize();
+        Assert.Equal(new[] { 1 }, loaded.GetTouchedPrimitives(new Bounds(new Vector3(8, 8, 8), Vector3.one)));
+        Assert.Empty(loaded.GetTouchedPrimitives(new Bounds(new Vector3(4, 4, 4), Vector3.one)));
+
         // each triangle's vertices take the tint of its cell's place in the grid: near 0 by the
         // origin, near 1 at the far corner
         Color32[] colors = mesh.colors32;

@@ -51,6 +51,30 @@ public class EngineStartTests : Scene
     }
 
     [Fact]
+    public void WheelColliderBuildsItsTorusMeshMassAndSphere()
+    {
+        GameObject wheel = new GameObject("Wheel");
+        wheel.AddComponent<SphereCollider>();
+        TFWheelCollider torus = wheel.AddComponent<TFWheelCollider>();
+        wheel.AddComponent<TFRigidbody>();
+        wheel.AddComponent<TFMassBehaviour>();
+        Host.Frame();
+
+        Assert.Equal(0.6f, wheel.GetComponent<SphereCollider>().radius, 5);
+        // a ring of 40 x 20 vertices, each s from the circle of radius r in the x-y plane
+        Mesh mesh = wheel.GetComponent<MeshFilter>().mesh;
+        Assert.Equal(800, mesh.vertexCount);
+        Assert.Equal(4800, mesh.triangles.Length);
+        foreach (Vector3 v in mesh.vertices)
+            Assert.Equal(torus.s, new Vector3(Mathf.Sqrt(v.x * v.x + v.y * v.y) - torus.r, v.z, 0).magnitude, 4);
+        // a solid torus of density 1: volume pi s^2 * 2 pi r, axis z
+        TFMass mass = wheel.GetComponent<TFRigidbody>().mass;
+        float m = 2 * Mathf.PI * Mathf.PI * torus.r * torus.s * torus.s;
+        Assert.Equal(m, mass.mass, 5);
+        Assert.Equal(m * (4 * torus.r * torus.r + 3 * torus.s * torus.s) / 4, mass.I[2, 2], 5);
+    }
+
+    [Fact]
     public void HingePendulumComesToRestAtItsStop()
     {
         TFRigidbody bob = Body(new Vector3(1, 0, 0));
