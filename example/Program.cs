@@ -7,15 +7,6 @@ using TF;
 
 static class Program
 {
-    static GameObject Body(string name, Vector3 position, Quaternion rotation, Collider collider)
-    {
-        GameObject body = collider.gameObject;
-        body.name = name;
-        body.transform.position = position;
-        body.transform.rotation = rotation;
-        return body;
-    }
-
     static void Main()
     {
         // the engine, with its surface parameters and profiler
@@ -26,13 +17,18 @@ static class Program
         ground.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
         ground.AddComponent<TFPlaneCollider>();
 
-        GameObject sphere = Body("Sphere", new Vector3(0, 2, 0), Quaternion.identity, new GameObject().AddComponent<SphereCollider>());
-        sphere.GetComponent<SphereCollider>().radius = 0.5f;
+        // a sphere of radius 0.5 and a unit box, slightly tilted, dropped from 2 m
+        GameObject sphere = new GameObject("Sphere");
+        sphere.transform.position = new Vector3(0, 2, 0);
+        sphere.AddComponent<SphereCollider>().radius = 0.5f;
         sphere.AddComponent<TFSphereCollider>();
         sphere.AddComponent<TFRigidbody>();
         sphere.AddComponent<TFMassBehaviour>();
 
-        GameObject box = Body("Box", new Vector3(3, 2, 0), Quaternion.Euler(10, 0, 5), new GameObject().AddComponent<BoxCollider>());
+        GameObject box = new GameObject("Box");
+        box.transform.position = new Vector3(3, 2, 0);
+        box.transform.rotation = Quaternion.Euler(10, 0, 5);
+        box.AddComponent<BoxCollider>();
         box.AddComponent<TFBoxCollider>();
         box.AddComponent<TFRigidbody>();
         box.AddComponent<TFMassBehaviour>();
