@@ -24,8 +24,8 @@ public class Hand : MonoBehaviour {
             }
         }
        foreach (GameObject gameObject in gameObjects) {
-            // Red marks objects parented to this transform; others are listed in white.
-            if (gameObject.transform.parent == transform) {
+            // Red marks objects parented to grabbed; others are listed in white.
+            if (gameObject.transform.parent == grabbed) {
                 TFGUI.Instance.AddTextU(gameObject.name, Color.red, 0f);
             } else {
                 TFGUI.Instance.AddTextU(gameObject.name, Color.white, 0f);

@@ -203,7 +203,10 @@ public class BehaviourTests : Scene
         new GameObject("GUI").AddComponent<TFGUI>();
         GameObject hand = new GameObject("Hand");
         hand.AddComponent<SphereCollider>().isTrigger = true;
-        hand.AddComponent<Hand>().grabbed = hand.transform;
+        // what is grabbed goes under the hand's palm
+        Transform palm = new GameObject("Palm").transform;
+        palm.SetParent(hand.transform, false);
+        hand.AddComponent<Hand>().grabbed = palm;
         Transform[] things = new[] { "Apple", "Pear", "Rock" }.Select((name, i) =>
         {
             GameObject thing = new GameObject(name);
@@ -218,8 +221,8 @@ public class BehaviourTests : Scene
         Input.SetButton("A", true);
         Host.Frame();
         hand.transform.position = new Vector3(0, 3, 0);
-        Assert.Equal(hand.transform, things[0].parent);
-        Assert.Equal(hand.transform, things[1].parent);
+        Assert.Equal(palm, things[0].parent);
+        Assert.Equal(palm, things[1].parent);
         Assert.Null(things[2].parent);
         Assert.Equal(3, things[1].position.y);
         Assert.All(GUI.drawn.Where(d => d.kind == "Label"), d => Assert.Equal(Color.red, d.color));

@@ -306,6 +306,45 @@ public class JointBodyMassTests : Scene
         Assert.Equal(2 / 12f * 5 + 0.1f + 6, mass.I[2, 2], 3);
     }
 
+    [Fact]
+    public void MassLeavesOutDoNotComputeCollidersAndKeepsThePoseWithoutCountedOnes()
+    {
+        // a body whose first box is left out: its mass is the second box alone, and it moves there
+        TFRigidbody body = Body(Vector3.zero), turned = Body(new Vector3(0, 0, 5));
+        body.noGravity = turned.noGravity = true;
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject box = new GameObject("Box");
+            box.AddComponent<BoxCollider>().size = new Vector3(1, 1, 1.5f);
+            box.AddComponent<TFBoxCollider>();
+            box.transform.SetParent(body.transform, false);
+            box.transform.position = new Vector3(7 * i, 2 * i, 0);
+            box.AddComponent<TFMassBehaviour>().computeMode = i == 0 ? TFMassBehaviour.ComputeMode.DoNotCompute : TFMassBehaviour.ComputeMode.ValueIsDensity;
+        }
+        // a body with no collider takes the unit-box fallback and stays turned as placed
+        turned.transform.rotation = Quaternion.Euler(0, 60, 0);
+        Host.Frame();
+
+        Assert.Equal(1.5f, body.mass.mass, 4);
+        Near(new Vector3(7, 2, 0), body.transform.position, 1e-4f);
+        Assert.Equal(M, turned.mass.mass, 4);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0, 60, 0), turned.transform.rotation) < 0.01f);
+    }
+
+    [Fact]
+    public void ABodyParentedUnderAMovingBodyIsSteppedAfterIt()
+    {
+        // the still body is made first, so only its new depth puts it after its parent
+        TFRigidbody still = Body(Vector3.zero), moving = Body(new Vector3(0, 0, 5));
+        still.noGravity = moving.noGravity = true;
+        moving.velocities.current.linear = new Vector3(1, 0, 0);
+        still.transform.SetParent(moving.transform, true);
+        Host.Run(10);
+
+        Assert.Equal(0.2f, moving.transform.position.x, 4);
+        Near(Vector3.zero, still.transform.position, 1e-4f);
+    }
+
     static void Diagonal(TFMass m, float mass, float x, float y, float z)
     {
         Assert.Equal(mass, m.mass, 3);

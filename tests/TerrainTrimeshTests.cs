@@ -106,6 +106,18 @@ public class TerrainTrimeshTests : Scene
     }
 
     [Fact]
+    public void BodiesAtATerrainsBorderRestOnItAndItsFarEdgeHasHeights()
+    {
+        TFTerrainData data = Terrain(0);
+        // the sphere's bounds cross the border at z = 0
+        GameObject sphere = Sphere(new Vector3(4, 2, 0.2f), 0.35f);
+        Host.Run(100);
+
+        Assert.Equal(0.85f, sphere.transform.position.y, 0.01f);
+        Assert.Equal(0.5f, data.GetHeight(15f, 15f), 4);
+    }
+
+    [Fact]
     public void BodiesBuriedUnderATerrainArePushedOut()
     {
         TFTerrainData data = Terrain(0);

@@ -162,13 +162,13 @@ public class TFRigidbody : MonoBehaviour, System.IComparable<TFRigidbody> {
 	public void SetMass () {
 		//Compute mass
 		if (massFromAttachedMassBehaviours) {
-			TFCollider[] colliders = Colliders.Where(c => c.gameObject.GetComponent<TFMassBehaviour>() != null).ToArray();
+			TFCollider[] colliders = Colliders.Where(c => c.gameObject.GetComponent<TFMassBehaviour>() != null && c.gameObject.GetComponent<TFMassBehaviour>().computeMode != TFMassBehaviour.ComputeMode.DoNotCompute).ToArray();
 
 			if (colliders.Length == 1 && colliders[0].transform == transform) {
 				TFMassBehaviour m = gameObject.GetComponent<TFMassBehaviour>();
 				mass.Set(m.mass);
 			}
-			else {
+			else if (colliders.Length > 0) {
 				mass = new TFMass();
 				TFMass colliderMass = new TFMass();
 				List<Vector3> posList = new List<Vector3>();
@@ -348,6 +348,7 @@ q.MultiplyAdd(dq, dt);
 	
 	/*! Called when parent hierarchy has changed */
 	public void OnTransformParentChanged() {
+		depthInHierarchy = transform.GetDepthInHierarchy();
 		Singleton<TFEngine>.Instance.HierarchyHasChanged();
 	}
 	

@@ -114,10 +114,11 @@ namespace TF
         {
             bounds = b.GetBounds(transform.worldToLocalMatrix);
             float nodeLength = terrainData.nodeLength;
-            nMinX = Mathf.FloorToInt(bounds.min.x / nodeLength);
-            nMaxX = Mathf.FloorToInt(bounds.max.x / nodeLength) + 1;
-            nMinZ = Mathf.FloorToInt(bounds.min.z / nodeLength);
-            nMaxZ = Mathf.FloorToInt(bounds.max.z / nodeLength) + 1;
+            // The range is kept within the map's cells, one fewer than its samples each way.
+            nMinX = Mathf.Max(0, Mathf.FloorToInt(bounds.min.x / nodeLength));
+            nMaxX = Mathf.Min(terrainData.heightMap.width - 1, Mathf.FloorToInt(bounds.max.x / nodeLength) + 1);
+            nMinZ = Mathf.Max(0, Mathf.FloorToInt(bounds.min.z / nodeLength));
+            nMaxZ = Mathf.Min(terrainData.heightMap.height - 1, Mathf.FloorToInt(bounds.max.z / nodeLength) + 1);
         }
         /// <summary>
         /// If the bounds centre lies below the interpolated surface, emits one contact pushing

@@ -32,8 +32,9 @@ namespace TF
         /// </summary>
         public float GetHeight(float x, float z)
         {
-            int nx = Mathf.FloorToInt(x / nodeLength);
-            int nz = Mathf.FloorToInt(z / nodeLength);
+            // The cell is kept within the map, so a point on its far edge uses the last cell.
+            int nx = Mathf.Clamp(Mathf.FloorToInt(x / nodeLength), 0, heightMap.width - 2);
+            int nz = Mathf.Clamp(Mathf.FloorToInt(z / nodeLength), 0, heightMap.height - 2);
             float pX = (x - nx * nodeLength) / nodeLength;
             float pZ = (z - nz * nodeLength) / nodeLength;
             float value;
