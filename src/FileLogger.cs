@@ -37,9 +37,9 @@ public class FileLogger : MonoBehaviour
         {
             bytes.AddRange(File.ReadAllBytes(logName));
         }
-        // Fields: time, frame number, engine time, frame delta, fixed delta, log type, message and
-        // stack trace; ASCII encoding turns non-ASCII characters into '?'.
-        string text = System.DateTime.Now.ToString("hh:mm:ss") + " " + Time.frameCount.ToString("D6")+ " " + TFEngine.Instance.EngineTime.ToString("D6") + " " + Time.deltaTime.ToString("G5") + " " + Time.fixedDeltaTime.ToString("G5") + " " + type.ToString() + ": " + condition + "; " + stackTrace + "\r\n";
+        // Fields: time, frame number, engine time (0 with no engine), frame delta, fixed delta, log
+        // type, message and stack trace; ASCII encoding turns non-ASCII characters into '?'.
+        string text = System.DateTime.Now.ToString("hh:mm:ss") + " " + Time.frameCount.ToString("D6")+ " " + (TFEngine.Instance != null ? TFEngine.Instance.EngineTime : 0).ToString("D6") + " " + Time.deltaTime.ToString("G5") + " " + Time.fixedDeltaTime.ToString("G5") + " " + type.ToString() + ": " + condition + "; " + stackTrace + "\r\n";
         bytes.AddRange(System.Text.Encoding.ASCII.GetBytes(text));
         File.WriteAllBytes(logName, bytes.ToArray());
     }

@@ -292,12 +292,17 @@ public class BehaviourTests : Scene
         Debug.Log("hello");
         Host.Run(2);
         Debug.LogWarning("ü");
+        Object.Destroy(engine.gameObject);
+        Host.Frame();
+        Debug.Log("no engine");
         string[] lines = File.ReadAllLines(Directory.GetFiles(dir, "log*.txt").Single());
         Directory.Delete(dir, true);
 
         // the last lines: time, frame, engine step, frame and fixed delta, type, message (ASCII)
-        Assert.Matches(@"^\d\d:\d\d:\d\d 000003 000003 0\.02 0\.02 Log: hello; $", lines[^2]);
-        Assert.EndsWith(" 000005 000005 0.02 0.02 Warning: ?; ", lines[^1]);
+        Assert.Matches(@"^\d\d:\d\d:\d\d 000003 000003 0\.02 0\.02 Log: hello; $", lines[^3]);
+        Assert.EndsWith(" 000005 000005 0.02 0.02 Warning: ?; ", lines[^2]);
+        // with the engine gone its time reads 0
+        Assert.EndsWith(" 000006 000000 0.02 0.02 Log: no engine; ", lines[^1]);
     }
 
     [Fact]

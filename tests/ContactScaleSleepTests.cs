@@ -64,6 +64,19 @@ public class ContactScaleSleepTests : Scene
     }
 
     [Fact]
+    public void WheelLyingFlatInAPlaneTouchesItAtItsCentreAndTwoRingPoints()
+    {
+        Make('p', 0, false);
+        GameObject wheel = Make('w', 0.08f, true);
+        wheel.transform.rotation = Quaternion.Euler(-90, 0, 0); // axle up, tube 0.02 deep
+        Host.Frame();
+
+        Vector3[] points = engine.collisions.SelectMany(c => c.contactGeoms).Select(c => c.pos).ToArray();
+        Assert.Equal(3, points.Length);
+        Assert.Equal(new[] { 0f, 0.5f, 0.5f }, points.Select(p => new Vector3(p.x, 0, p.z).magnitude).OrderBy(d => d).Select(d => (float)System.Math.Round(d, 2)));
+    }
+
+    [Fact]
     public void BodyAtRestSleepsAfterIdleStepsAndTimeOnTheStaticLayerAndAForceWakesIt()
     {
         Ground();

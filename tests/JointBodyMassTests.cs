@@ -136,6 +136,25 @@ public class JointBodyMassTests : Scene
     }
 
     [Fact]
+    public void FixedKeepsItsWeldPointWhileItTurnsTheBodiesBackInLine()
+    {
+        TFRigidbody a = Body(Vector3.zero), b = Body(new Vector3(1, 0, 0));
+        a.noGravity = b.noGravity = true;
+        Joint<TFFixed>(Vector3.zero, b, a);
+        Host.Frame();
+        // b is turned out of line: the rows turn the pair back, b's centre staying on a's x axis
+        b.transform.rotation = Quaternion.Euler(0, 30, 0);
+        float worst = 0;
+        for (int i = 0; i < 50; i++)
+        {
+            Host.Frame();
+            worst = Mathf.Max(worst, (b.transform.position - a.transform.position - a.transform.right).magnitude);
+        }
+        Assert.True(worst < 0.01f, $"the weld point moved {worst}");
+        Assert.True(Quaternion.Angle(a.transform.rotation, b.transform.rotation) < 0.5f);
+    }
+
+    [Fact]
     public void DistanceLimitsActEachOnTheirOwnSideBetweenEndPoints()
     {
         Transform anchor = new GameObject("Anchor").transform;
@@ -163,6 +182,15 @@ public class JointBodyMassTests : Scene
         Assert.True(rope.transform.position.y < -0.9f);
         Assert.Equal(1, strutJoint.Distance, 2);
         Near(new Vector3(0, 1.25f, 0), strut.transform.position, 0.01f);
+
+        // ends that coincide are pushed apart along x, to the target
+        TFRigidbody start = Body(new Vector3(5, 0, 0));
+        start.noGravity = true;
+        TFDistance startJoint = Joint<TFDistance>(new Vector3(5, 0, 0), start);
+        startJoint.targetDistance = 1;
+        startJoint.endPoint0 = startJoint.transform;
+        Host.Run(100);
+        Assert.Equal(1, startJoint.Distance, 2);
     }
 
     [Theory]
@@ -380,6 +408,20 @@ public class JointBodyMassTests : Scene
         m.SetTorus(1, 2, 2, 0.5f);
         float t = 2 * pi * pi * 2 * 0.25f;
         Diagonal(m, t, t * (2 + 5 / 32f), t * (2 + 5 / 32f), t * (4 + 3 / 16f));
+    }
+
+    [Fact]
+    public void MassFromAPhysXBodyTurnsItsInertiaByItsPrincipalRotation()
+    {
+        GameObject go = new GameObject("PhysX");
+        go.AddComponent<BoxCollider>().size = new Vector3(1, 2, 3);
+        Rigidbody body = go.AddComponent<Rigidbody>();
+        body.inertiaTensorRotation = Quaternion.Euler(0, 0, 90); // principal x along y
+        TFMass m = new TFMass();
+        m.SetFromRigidBody(body);
+        Diagonal(m, 1, 10 / 12f, 13 / 12f, 5 / 12f);
+        Assert.Equal(0, m.I[0, 1], 3);
+        Assert.Equal(0, m.I[1, 0], 3);
     }
 
     [Fact]

@@ -10,8 +10,8 @@ class Logo
     {
         Assembly assembly = Assembly.GetExecutingAssembly();
         // Returns null if no resource has exactly this name in the assembly.
-        Stream stream = assembly.GetManifestResourceStream("TF.Logo.TheForceEngineLogo1.raw");
-        BinaryReader br = new BinaryReader(stream);
+        using Stream stream = assembly.GetManifestResourceStream("TF.Logo.TheForceEngineLogo1.raw");
+        using BinaryReader br = new BinaryReader(stream);
         // Expects raw RGB bytes with no header: 1024 × 645 × 3 = 1,981,440 bytes, or ReadByte
         // throws at end of stream.
         Texture2D texture = new Texture2D(1024, 645, TextureFormat.ARGB32, true);

@@ -90,8 +90,8 @@ namespace TF
 		{
 			Vector3 p = WorldPos0_ - WorldPos1_;
 			float d = p.magnitude;
-			// If the ends coincide, d is 0 and the direction is not finite.
-			_waxis0 = p / d;
+			// If the ends coincide, d is 0 and any unit direction will do: x is taken.
+			_waxis0 = d > 0 ? p / d : Vector3.right;
 			return d;
 		}
 

@@ -48,10 +48,11 @@ namespace TF
 					Vector3 omega = b0.transform.TransformPoint(offset);
 					q = (omega - b1.transform.position) * k;
 					omega -= b0.transform.position;
-					// Each row is a unit axis crossed with omega.
-					J.Array[J.Offset].J1a = new Vector3(0f, -omega.z, omega.y);
-					J.Array[J.Offset+1].J1a = new Vector3(omega.z, 0, -omega.x);
-					J.Array[J.Offset+2].J1a = new Vector3(-omega.y, omega.x, 0);
+					// Each row is a unit axis crossed with omega, on body0 whose turn moves the weld
+					// point.
+					J.Array[J.Offset].J2a = new Vector3(0f, -omega.z, omega.y);
+					J.Array[J.Offset+1].J2a = new Vector3(omega.z, 0, -omega.x);
+					J.Array[J.Offset+2].J2a = new Vector3(-omega.y, omega.x, 0);
 
 					J.Array[J.Offset].J2l = new Vector3(-1f, 0f, 0f);
 					J.Array[J.Offset+1].J2l = new Vector3(0f, -1f, 0f);

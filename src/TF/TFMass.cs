@@ -66,9 +66,10 @@ public class TFMass {
 	public void SetFromRigidBody(Rigidbody body) {
 		mass = body.mass;
 		cog = body.centerOfMass;
-		// The tensor is built as a TRS matrix from the body's center of mass, principal rotation
-		// and diagonal inertia.
-		I = Matrix4x4.TRS(cog,body.inertiaTensorRotation,body.inertiaTensor);
+		// The tensor is the diagonal inertia turned into the body's axes by the principal
+		// rotation, R*D*R^T; the center of mass stays in cog.
+		Matrix4x4 R = Matrix4x4.TRS(Vector3.zero,body.inertiaTensorRotation,Vector3.one);
+		I = Matrix4x4.TRS(Vector3.zero,body.inertiaTensorRotation,body.inertiaTensor) * R.transpose;
 		ComputeInverse ();
 	}
 

@@ -309,7 +309,7 @@ namespace TF
             Debug.Log("indices " + indices.Length / 3);
             int count = indices.Length / 3;
             triangles = new Triangle[count];
-            List<Color32> colors = new List<Color32>();
+            Color32[] colors = new Color32[mesh.vertexCount];
 
             vertices = mesh.vertices;
             
@@ -359,17 +359,16 @@ namespace TF
                 cells[cellsDictionary[0]].AddTriangle( i );
 
                 Triangle t = triangles[i];
-                // Three colors per triangle match a mesh whose vertices are not shared; otherwise
-                // this count differs from the vertex count.
-                colors.Add(t.color);
-                colors.Add(t.color);
-                colors.Add(t.color);
+                // Each vertex takes its triangle's color; a shared vertex keeps the last one's.
+                colors[t.i0] = t.color;
+                colors[t.i1] = t.color;
+                colors[t.i2] = t.color;
             }
 
             utilsEditor.ClearProgressBar();
 
             if (modifyMeshColor)
-                mesh.colors32 = colors.ToArray();
+                mesh.colors32 = colors;
 
         }
 

@@ -6,7 +6,8 @@ namespace TF
     // http://www.gamedev.net/topic/633954-torus-mesh-generation/view-all
     public class TFWheelCollider : TFCollider
     {
-        const float fEPSILON = 1e-09f;
+        // below this a segment is too short to normalize (Vector3.Normalize gives zero)
+        const float fEPSILON = 1e-05f;
         public float r = 0.5f;             // large radius
         public float s = 0.1f;               // small radius
         public bool generateMesh = true;    // should the gameObject add a mesh component with a procedural torus mesh ?
@@ -323,9 +324,9 @@ namespace TF
 
             // expand plane at origin for correct projection
             plane.distance -= s;
-            // intersection of segment ends with plane
-            findIntersectionPlaneRay(new Ray(posA, -plane.normal), plane, ref posB);
-            findIntersectionPlaneRay(new Ray(dirBackToFront, -plane.normal), plane, ref posD);
+            // segment ends projected onto the plane along its normal, from either side of it
+            posB = posA - plane.normal * plane.GetDistanceToPoint(posA);
+            posD = dirBackToFront - plane.normal * plane.GetDistanceToPoint(dirBackToFront);
             // the resulting projection 
             Vector3 posAB = posB - posD;
 
@@ -333,8 +334,7 @@ namespace TF
             if (posAB.magnitude < fEPSILON)
             {
                 Vector3 right = transform.position + transform.right * s;
-                posD = right;
-                findIntersectionPlaneRay(new Ray(right, -plane.normal), plane, ref posD);
+                posD = right - plane.normal * plane.GetDistanceToPoint(right);
                 posAB = posB - posD;
             }
 

@@ -241,7 +241,7 @@ namespace UnityEngine
         /// <summary>Local-space centre of mass (the origin).</summary>
         public Vector3 centerOfMass { get; }
         public Vector3 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
-        public Quaternion inertiaTensorRotation { get; } = new Quaternion(0, 0, 0, 1);
+        public Quaternion inertiaTensorRotation { get; set; } = new Quaternion(0, 0, 0, 1);
         /// <summary>Diagonal inertia, derived from the first box or sphere collider (else a unit cube).</summary>
         public Vector3 inertiaTensor
         {
