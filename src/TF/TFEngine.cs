@@ -531,7 +531,7 @@ namespace TF
    		 		}	
    		 		
    		 		// Get the feedback: each body's share of J'*lambda, the force and torque the joint
-   		 		// applies (mended: it read the scaled J times the error c, never the copy and lambda).
+   		 		// applies.
    		 		for (int i = 0; i < nloOri; ++i) {
    		 			if (joint[i].feedback != null)
    		 			{

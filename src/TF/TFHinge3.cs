@@ -39,7 +39,7 @@ namespace TF {
       // see if we're at a joint limit.
       int limit = 0;
       if (limot0.HasRotationalLimits) {
-        // measure extra Hinge2 angle, in degrees as the stops are (mended: it passed radians)
+        // measure extra Hinge2 angle, in degrees as the stops are
         float angle = MeasureHinge2Angle() * Mathf.Rad2Deg;
         if (limot0.testRotationalLimit(angle)) {
           limit = 1;

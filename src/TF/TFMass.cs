@@ -178,7 +178,7 @@ public class TFMass {
 	}
 	
 	public void SetTorus(float density, int direction, float r, float s) {
-		// volume: tube section π·s² times centre circle 2π·r (mended: it took 2π·r²)
+		// volume: tube section π·s² times centre circle 2π·r
 		SetTorusTotal(Mathf.PI * s*s * (2.0f*Mathf.PI*r) * density, direction, r, s);
 	}
 
