@@ -67,7 +67,7 @@ namespace TF {
 	/// </summary>
 	public class TFPlaneCollider : TFCollider {
 		
-		static TFCollider.CanHandleCollisionSwitch canHandleCollisionSwtich;
+		static TFCollider.CanHandleCollisionSwitch canHandleCollisionSwitch;
 		static TFCollider.CollideSwitch collideSwitch;
 		
 		public override	void InitAfterResetScales() {
@@ -79,8 +79,8 @@ namespace TF {
 			
 			// The switches are static and built by the first Awake of this type, then shared by
 			// all instances.
-			if( canHandleCollisionSwtich == null ) {
-				canHandleCollisionSwtich = new TFCollider.CanHandleCollisionSwitch()
+			if( canHandleCollisionSwitch == null ) {
+				canHandleCollisionSwitch = new TFCollider.CanHandleCollisionSwitch()
 					.Case<TFSphereCollider>( (other) => { return true; } )
 						.Case<TFBoxCollider>( (other) => { return true; } )
 						.Default( false );
@@ -96,7 +96,7 @@ namespace TF {
 		}
 		
 		public override bool CanHandleCollision(TFCollider other) {
-			return canHandleCollisionSwtich.Switch(other);
+			return canHandleCollisionSwitch.Switch(other);
 		}
 		
 		public override int Collide(TFCollider other, System.Collections.Generic.List<TFContactGeom> contactGeoms) {
@@ -206,7 +206,7 @@ namespace TF {
 
 		public float length;
 
-		static TFCollider.CanHandleCollisionSwitch canHandleCollisionSwtich;
+		static TFCollider.CanHandleCollisionSwitch canHandleCollisionSwitch;
 		static TFCollider.CollideSwitch collideSwitch;
 		
 		public override void InitAfterResetScales() {
@@ -226,8 +226,8 @@ namespace TF {
 		public override void Awake() {
 			base.Awake();
 			
-			if( canHandleCollisionSwtich == null ) {
-				canHandleCollisionSwtich = new TFCollider.CanHandleCollisionSwitch()
+			if( canHandleCollisionSwitch == null ) {
+				canHandleCollisionSwitch = new TFCollider.CanHandleCollisionSwitch()
 					.Case<TFBoxCollider>( (other) => { return true; } )
 						.Case<TFPlaneCollider>( (other) => { return true; } )
 						.Case<TFSphereCollider>( (other) => { return true; } )
@@ -247,7 +247,7 @@ namespace TF {
 		}
 		
 		public override bool CanHandleCollision(TFCollider other) {
-			return canHandleCollisionSwtich.Switch(other);
+			return canHandleCollisionSwitch.Switch(other);
 		}
 		
 		public override int Collide(TFCollider other, System.Collections.Generic.List<TFContactGeom> contactGeoms) {
@@ -482,7 +482,7 @@ namespace TF {
 	/// </summary>
 	public class TFSphereCollider : TFCollider {
 		
-		static TFCollider.CanHandleCollisionSwitch canHandleCollisionSwtich;
+		static TFCollider.CanHandleCollisionSwitch canHandleCollisionSwitch;
 		static TFCollider.CollideSwitch collideSwitch;
 		
 		public float radius;
@@ -490,8 +490,8 @@ namespace TF {
 		public override	void Awake() {
 			base.Awake();
 			
-			if( canHandleCollisionSwtich == null ) {
-				canHandleCollisionSwtich = new TFCollider.CanHandleCollisionSwitch()
+			if( canHandleCollisionSwitch == null ) {
+				canHandleCollisionSwitch = new TFCollider.CanHandleCollisionSwitch()
 					.Case<TFSphereCollider>( (other) => { return true; } )
 						.Case<TFBoxCollider>( (other) => { return true; } )
 						.Default( false );
@@ -507,7 +507,7 @@ namespace TF {
 		}
 		
 		public override bool CanHandleCollision( TFCollider other ) {
-			return canHandleCollisionSwtich.Switch( other );
+			return canHandleCollisionSwitch.Switch( other );
 		}
 		
 		public override int Collide( TFCollider other, List<TFContactGeom> contactGeoms ) {

@@ -51,7 +51,7 @@ namespace TF
 		public Vector3 Gravity = new Vector3(0, -9.81f, 0);
 	
 		private ProcessIslandsStruct p;
-		private QuickStepperStruct2 p2;
+		private QuickStepperStruct p2;
 
 		public struct QuickStepParameters
 		{
@@ -1111,7 +1111,7 @@ namespace TF
 			public List<TFRigidbody> stack;
 		}
 
-		private struct QuickStepperStruct2 {
+		private struct QuickStepperStruct {
 			internal List<TFJoint> joint;
 			internal TFJoint.Info1[] jinfo;
 			internal BodyInfo[] binfo;

@@ -25,7 +25,7 @@ namespace TF {
     public TFJointLimitMotor limot1 = new TFJointLimitMotor();
 
     /// <summary>
-    /// Attach2 stores body0 in node1_ and body1 in node0_, so these swapped getters give back
+    /// AttachSwapped stores body0 in node1_ and body1 in node0_, so these swapped getters give back
     /// node0.body == body0 and node1.body == body1.
     /// </summary>
     private JointNode node0 { get { return this.node1_; } }
@@ -216,7 +216,7 @@ namespace TF {
     }
 
     protected override void Attach() {
-      this.Attach2();
+      this.AttachSwapped();
     }
   }
 }

@@ -64,7 +64,7 @@ namespace TF {
       attached = true;
     }
 
-    protected void Attach2() {
+    protected void AttachSwapped() {
       if (attached) return;
       if (this.body0 == null && this.body1 == null) return;
 
@@ -91,7 +91,7 @@ namespace TF {
 
       Singleton<TFEngine>.Instance.UnregisterJoint(this);
 
-      // Undoes whichever of Attach or Attach2 ran. The list of each node's body holds the other
+      // Undoes whichever of Attach or AttachSwapped ran. The list of each node's body holds the other
       // node.
       if (node1_.body != null)
         node1_.body.jointNodes.Remove(node0_);

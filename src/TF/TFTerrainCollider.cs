@@ -8,7 +8,7 @@ namespace TF
     public class TFTerrainCollider : TFCollider
     {
         public TFTerrainData terrainData;
-        static CanHandleCollisionSwitch canHandleCollisionSwtich;
+        static CanHandleCollisionSwitch canHandleCollisionSwitch;
         static CollideSwitch collideSwitch;
         internal Vector3 worldScale = Vector3.one;
         public override void InitAfterResetScales()
@@ -35,9 +35,9 @@ namespace TF
             base.Awake();
             // The switch tables are static and built once by the first terrain to wake, then
             // shared by all terrains.
-            if (canHandleCollisionSwtich == null)
+            if (canHandleCollisionSwitch == null)
             {
-                canHandleCollisionSwtich = new CanHandleCollisionSwitch()
+                canHandleCollisionSwitch = new CanHandleCollisionSwitch()
                     .Case<TFBoxCollider>((other) => { return true; })
                     .Case<TFSphereCollider>((other) => { return true; })
                     .Case<TFWheelCollider>((other) => { return true; })
@@ -208,7 +208,7 @@ namespace TF
         }
         public override bool CanHandleCollision(TFCollider other)
         {
-            return canHandleCollisionSwtich.Switch(other);
+            return canHandleCollisionSwitch.Switch(other);
         }
         public override int Collide(TFCollider other, List<TFContactGeom> contactGeoms)
         {

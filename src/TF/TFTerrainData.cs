@@ -50,35 +50,35 @@ namespace TF
             }
             return value;
         }
-        void SetupMesh(Mesh mesh, List<Vector3> vertices, List<int> triangles0)
+        void SetupMesh(Mesh mesh, List<Vector3> vertices, List<int> triangles)
         {
             // Clearing triangles first keeps old indices from referring past the end of a shorter
             // new vertex array.
             mesh.triangles = new int[0];
             mesh.vertices = vertices.ToArray();
-            mesh.triangles = triangles0.ToArray();
+            mesh.triangles = triangles.ToArray();
             mesh.RecalculateNormals();
             mesh.RecalculateBounds();
         }
-        void CreateOrUpdateMesh(List<Vector3> vertices, List<int> triangles0, int meshId, ITFUtilsEditor utilsEditor)
+        void CreateOrUpdateMesh(List<Vector3> vertices, List<int> triangles, int meshId, ITFUtilsEditor utilsEditor)
         {
             // Meshes are numbered assets, e.g. id 7 becomes terrainMesh007.asset.
             string meshPath = terrainPath + meshId.ToString("D3") + ".asset";
             Mesh meshTmp = utilsEditor.LoadAssetAtPath<Mesh>(meshPath);
             if (meshTmp != null)
             {
-                SetupMesh(meshTmp, vertices, triangles0);
+                SetupMesh(meshTmp, vertices, triangles);
                 utilsEditor.SetDirty(meshTmp);
             }
             else
             {
                 meshTmp = new Mesh();
-                SetupMesh(meshTmp, vertices, triangles0);
+                SetupMesh(meshTmp, vertices, triangles);
                 utilsEditor.CreateAsset(meshTmp, meshPath);
             }
             // Buffers are cleared so the caller can start filling the next mesh chunk.
             vertices.Clear();
-            triangles0.Clear();
+            triangles.Clear();
         }
         public void CreateFromTexture(bool smooth, ITFUtilsEditor utilsEditor)
         {
@@ -98,7 +98,7 @@ namespace TF
             // Node spacing derives from width only, so the z extent is length * height / width.
             nodeLength = length / heightMap.width;
             List<Vector3> vertices = new List<Vector3>();
-            List<int> triangles0 = new List<int>();
+            List<int> triangles = new List<int>();
             int vertexCount = 0;
             int meshId = 0;
             if (!smooth)
@@ -119,18 +119,18 @@ namespace TF
                             vertices.Add(new Vector3((x + 1) * nodeLength, GetHeight(x + 1, z + 1), (z + 1) * nodeLength));
                             vertices.Add(new Vector3((x + 1) * nodeLength, GetHeight(x + 1, z), z * nodeLength));
                             vertices.Add(new Vector3(x * nodeLength, GetHeight(x, z + 1), (z + 1) * nodeLength));
-                            triangles0.Add(vertexCount);
-                            triangles0.Add(vertexCount + 1);
-                            triangles0.Add(vertexCount + 2);
-                            triangles0.Add(vertexCount + 3);
-                            triangles0.Add(vertexCount + 4);
-                            triangles0.Add(vertexCount + 5);
+                            triangles.Add(vertexCount);
+                            triangles.Add(vertexCount + 1);
+                            triangles.Add(vertexCount + 2);
+                            triangles.Add(vertexCount + 3);
+                            triangles.Add(vertexCount + 4);
+                            triangles.Add(vertexCount + 5);
                             vertexCount += 6;
                             // Each mesh is split before reaching the 65535-vertex limit of 16-bit
                             // indices.
                             if (vertexCount >= 65000)
                             {
-                                CreateOrUpdateMesh(vertices, triangles0, meshId, utilsEditor);
+                                CreateOrUpdateMesh(vertices, triangles, meshId, utilsEditor);
                                 vertexCount = 0;
                                 meshId++;
                             }
@@ -157,12 +157,12 @@ namespace TF
                             if (x < heightMap.width - 1 && z < end - 1)
                             {
                                 // Indices are relative to the chunk's first row, pos.
-                                triangles0.Add(x + (z + 1 - pos) * heightMap.width);
-                                triangles0.Add(x + 1 + (z - pos) * heightMap.width);
-                                triangles0.Add(x + (z - pos) * heightMap.width);
-                                triangles0.Add(x + 1 + (z + 1 - pos) * heightMap.width);
-                                triangles0.Add(x + 1 + (z - pos) * heightMap.width);
-                                triangles0.Add(x + (z + 1 - pos) * heightMap.width);
+                                triangles.Add(x + (z + 1 - pos) * heightMap.width);
+                                triangles.Add(x + 1 + (z - pos) * heightMap.width);
+                                triangles.Add(x + (z - pos) * heightMap.width);
+                                triangles.Add(x + 1 + (z + 1 - pos) * heightMap.width);
+                                triangles.Add(x + 1 + (z - pos) * heightMap.width);
+                                triangles.Add(x + (z + 1 - pos) * heightMap.width);
                             }
                         }
                     }
@@ -170,14 +170,14 @@ namespace TF
                     {
                         break;
                     }
-                    CreateOrUpdateMesh(vertices, triangles0, meshId, utilsEditor);
+                    CreateOrUpdateMesh(vertices, triangles, meshId, utilsEditor);
                     vertexCount = 0;
                     meshId++;
                     // Steps back one row so adjacent chunks share the boundary row.
                     pos += unitSize - 1;
                 }
             }
-            CreateOrUpdateMesh(vertices, triangles0, meshId, utilsEditor);
+            CreateOrUpdateMesh(vertices, triangles, meshId, utilsEditor);
             vertexCount = 0;
             meshId++;
             // Empties leftover mesh assets from an earlier, larger generation, stopping at the

@@ -13,7 +13,7 @@ namespace TF
     public class TFTrimeshCollider : TFCollider
     {
         public TFTrimeshData trimeshData;
-        static CanHandleCollisionSwitch canHandleCollisionSwtich;
+        static CanHandleCollisionSwitch canHandleCollisionSwitch;
         static CollideSwitch collideSwitch;
         /// <summary>
         /// Scale baked out of the transform by TFResetScale; the mesh vertices are multiplied by it
@@ -58,9 +58,9 @@ namespace TF
             base.Awake();
             // The switch tables are static and built once by the first trimesh to wake, then
             // shared by all trimeshes.
-            if (canHandleCollisionSwtich == null)
+            if (canHandleCollisionSwitch == null)
             {
-                canHandleCollisionSwtich = new CanHandleCollisionSwitch()
+                canHandleCollisionSwitch = new CanHandleCollisionSwitch()
                     .Case<TFBoxCollider>((other) => { return true; })
                     .Case<TFSphereCollider>((other) => { return true; })
                     .Case<TFWheelCollider>((other) => { return true; })
@@ -917,7 +917,7 @@ namespace TF
 
         public override bool CanHandleCollision(TFCollider other)
         {
-            return canHandleCollisionSwtich.Switch(other);
+            return canHandleCollisionSwitch.Switch(other);
         }
         public override int Collide(TFCollider other, List<TFContactGeom> contactGeoms)
         {

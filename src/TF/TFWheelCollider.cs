@@ -22,7 +22,7 @@ namespace TF
         /// <summary>
         /// Static dispatch tables built once by the first Awake and shared by every wheel.
         /// </summary>
-        private static TFCollider.CanHandleCollisionSwitch canHandleCollisionSwtich;
+        private static TFCollider.CanHandleCollisionSwitch canHandleCollisionSwitch;
         public override void InitAfterResetScales()
         {
             base.InitAfterResetScales();
@@ -64,8 +64,8 @@ namespace TF
                     gameObject.transform.parent = TFEngine.Instance.transform;
                     // Disabled components, so the helpers only serve as position and radius
                     // holders for the static collide calls.
-                    SphereCollider bloublou = gameObject.AddComponent<SphereCollider>();
-                    bloublou.enabled = false;
+                    SphereCollider sphereCollider = gameObject.AddComponent<SphereCollider>();
+                    sphereCollider.enabled = false;
                     sphereColliderA = gameObject.AddComponent<TFSphereCollider>();
                     sphereColliderA.enabled = false;
                 }
@@ -74,24 +74,24 @@ namespace TF
                     GameObject gameObject = new GameObject("WheelHelperB");
                     gameObject.hideFlags = HideFlags.HideInHierarchy | HideFlags.HideInInspector;
                     gameObject.transform.parent = TFEngine.Instance.transform;
-                    SphereCollider bloublou = gameObject.AddComponent<SphereCollider>();
-                    bloublou.enabled = false;
+                    SphereCollider sphereCollider = gameObject.AddComponent<SphereCollider>();
+                    sphereCollider.enabled = false;
                     sphereColliderB = gameObject.AddComponent<TFSphereCollider>();
                     sphereColliderB.enabled = false;
                 }
             }
 
-            if (canHandleCollisionSwtich == null)
+            if (canHandleCollisionSwitch == null)
             {
-                canHandleCollisionSwtich = new TFCollider.CanHandleCollisionSwitch();
+                canHandleCollisionSwitch = new TFCollider.CanHandleCollisionSwitch();
                 // Register
-                canHandleCollisionSwtich.Case<TFPlaneCollider>(delegate(TFCollider other) { return true; });
-                canHandleCollisionSwtich.Case<TFSphereCollider>(delegate(TFCollider other) { return true; });
-                canHandleCollisionSwtich.Case<TFWheelCollider>(delegate(TFCollider other) { return true; });
-                canHandleCollisionSwtich.Case<TFBoxCollider>(delegate(TFCollider other) { return true; });
-                canHandleCollisionSwtich.Case<TFRayCollider>(delegate(TFCollider other) { return true; });
+                canHandleCollisionSwitch.Case<TFPlaneCollider>(delegate(TFCollider other) { return true; });
+                canHandleCollisionSwitch.Case<TFSphereCollider>(delegate(TFCollider other) { return true; });
+                canHandleCollisionSwitch.Case<TFWheelCollider>(delegate(TFCollider other) { return true; });
+                canHandleCollisionSwitch.Case<TFBoxCollider>(delegate(TFCollider other) { return true; });
+                canHandleCollisionSwitch.Case<TFRayCollider>(delegate(TFCollider other) { return true; });
                 // Default
-                canHandleCollisionSwtich.Default(false);
+                canHandleCollisionSwitch.Default(false);
 
                 collideSwitch = new CollideSwitch();
 
@@ -171,7 +171,7 @@ namespace TF
 
         public override bool CanHandleCollision(TFCollider other)
         {
-            return canHandleCollisionSwtich.Switch(other); ;
+            return canHandleCollisionSwitch.Switch(other);
         }
 
         private static TFCollider.CollideSwitch collideSwitch;
@@ -242,7 +242,7 @@ namespace TF
                 
                 Vector3 pointOnTorusClosestToSegment = new Vector3();
                 int iBestIndex = 0;
-                float iMinDist = float.MaxValue;
+                float minDist = float.MaxValue;
                 // The sample index starts at 1000 and is stored in side2, so contacts are merged
                 // per sampled ring point.
                 int index = 1000;
@@ -253,9 +253,9 @@ namespace TF
 
                     var distMin = lineToPointDistance(segALocal, segBLocal, pointOnInnerCircle, true);
 
-                    if (distMin < iMinDist)
+                    if (distMin < minDist)
                     {
-                        iMinDist = distMin;
+                        minDist = distMin;
                         pointOnTorusClosestToSegment = pointOnInnerCircle;
                         iBestIndex = index;
                     }
@@ -264,7 +264,7 @@ namespace TF
 
 
                 // Contact when the segment comes within tube radius s of the ring.
-                if (iMinDist < s)
+                if (minDist < s)
                 {
                     var contactGeom = default(TFContactGeom);
                     Vector3 worldPointOnTorusClosestToSegment = transform.TransformPoint(pointOnTorusClosestToSegment);
@@ -280,7 +280,7 @@ namespace TF
                         
                         segW = contactGeom.pos - worldPointOnTorusClosestToSegment;
                         contactGeom.normal = segW.normalized;
-                        contactGeom.depth = s - iMinDist;
+                        contactGeom.depth = s - minDist;
                         contactGeom.side1 = 11;
                         contactGeom.side2 = iBestIndex;
 
