@@ -61,7 +61,7 @@ namespace TF
 			int row = 1;
 
 			// get normal, with sign adjusted for body1/body2 polarity
-			Vector3 normal = default(Vector3);
+			Vector3 normal;
 			// reverse is set by AttachContact when the bodies were swapped, so the normal is
 			// negated to keep its direction relative to the original bodies.
 			if (reverse)
@@ -133,7 +133,7 @@ namespace TF
 
 			if (m == 1) return;
 
-			Vector3 ax = default(Vector3), q = default(Vector3);
+			Vector3 ax, q;
 			// fdir1 is used only when FDir1 is set and it is non-zero; otherwise PlaneSpace picks
 			// two tangents perpendicular to the normal.
 			if ((contactInfo.surface.mode & TFSurfaceParameters.Mode.FDir1) != 0 && contactInfo.fdir1 != Vector3.zero)
@@ -195,7 +195,7 @@ namespace TF
 
 				if ((contactInfo.surface.mode & TFSurfaceParameters.Mode.Motion2) != 0)
 				{
-					J.Array[J.Offset + row].c = (contactInfo.surface.motion2);
+					J.Array[J.Offset + row].c = contactInfo.surface.motion2;
 				}
 
 				J.Array[J.Offset + row].lo = -mu2 * oneOverNumContacts;

@@ -79,8 +79,8 @@ namespace TF
 		internal int maxNumCollisions;
 		internal List<TFCollision> collisionsPool = new List<TFCollision>(); 
 		private const int INITIALCOLLISIONTABLESIZE = 100;
-		private int collisionTableSize = 100;
-		private int[,] collisionTable = new int[100, 100];
+		private int collisionTableSize = INITIALCOLLISIONTABLESIZE;
+		private int[,] collisionTable = new int[INITIALCOLLISIONTABLESIZE, INITIALCOLLISIONTABLESIZE];
 		private int currentColliderId;
 		
 		internal float reducingPoolsTime;
@@ -112,7 +112,7 @@ namespace TF
 		private void ProcessIslands()
 		{
 			int nb = rigidbodies.Count;
-			if ((nb <= 0))
+			if (nb <= 0)
 				return;
 			
 			if (handleAutoDisablingOfBodies)
@@ -477,10 +477,8 @@ namespace TF
       					{
 						// b1 comes from node1_ and b2 from node0_. A missing body gives -1, which
 						// every solver loop treats as the fixed world.
-						int b1_ = (joint[i].node1_.body != null) ? joint[i].node1_.body.tag : -1;
-						int b0_ = (joint[i].node0_.body != null) ? joint[i].node0_.body.tag : -1;
-						J[k].b1 = b1_;
-						J[k].b2 = b0_;
+						J[k].b1 = (joint[i].node1_.body != null) ? joint[i].node1_.body.tag : -1;
+						J[k].b2 = (joint[i].node0_.body != null) ? joint[i].node0_.body.tag : -1;
 						// The solver scales J in place; the feedback below reads this copy.
 						J[k].CopyJ();
 						k++;
@@ -494,9 +492,7 @@ namespace TF
 					// tmp1 holds a + v/h, the velocity that would be reached without constraints,
 					// divided by h. With v = 2, h = 0.02 and no force, tmp1l = 100.
 					binfo[i].tmp1l = bdd.facc * invmass + bdd.velocities.current.linear * 1f/stepSize;
-					Vector3 tmp1a = binfo[i].invI.MultiplyVector(bdd.tacc);
-					
-					binfo[i].tmp1a = tmp1a + bdd.velocities.current.angular * 1f/stepSize;
+					binfo[i].tmp1a = binfo[i].invI.MultiplyVector(bdd.tacc) + bdd.velocities.current.angular * 1f/stepSize;
  		    	}
 
 			    // multiply J with v
@@ -552,7 +548,7 @@ namespace TF
    		     	bdd.velocities.current.linear += bdd.facc * stepSize * bdd.mass.invMass;
    		     	bdd.tacc *= stepSize;
    		     	
-   		     	Vector3 result = (Vector3)(binfo[i].invI * bdd.tacc);
+   		     	Vector3 result = binfo[i].invI * bdd.tacc;
    		     	bdd.velocities.current.angular += result;
    		     	bdd.facc = Vector3.zero;
    		     	bdd.tacc = Vector3.zero;

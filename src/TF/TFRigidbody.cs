@@ -255,7 +255,7 @@ q.MultiplyAdd(dq, dt);
 			
 			////////////////////////////
 			//Compute the average velocities
-			float s = 1.0f/(float)autoDisable.average_samples;
+			float s = 1.0f/autoDisable.average_samples;
 			velocities.average.linear = velocities.average.linear * (1.0f - s) + velocities.current.linear * s;
 			velocities.average.angular = velocities.average.angular * (1.0f - s) + velocities.current.angular * s;
 			

@@ -353,7 +353,7 @@ namespace TF
             // second pass
             for (var i = 0; i < count; i++)
             {
-                utilsEditor.DisplayProgressBar("Create From Mesh", "Processing triangle " + i + "/" + count, (float)i / (float)count);
+                utilsEditor.DisplayProgressBar("Create From Mesh", "Processing triangle " + i + "/" + count, (float)i / count);
                 
                 // add to cell
                 cells[cellsDictionary[0]].AddTriangle( i );
