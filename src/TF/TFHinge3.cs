@@ -25,8 +25,8 @@ namespace TF {
     public TFJointLimitMotor limot1 = new TFJointLimitMotor();
 
     /// <summary>
-    /// AttachSwapped stores body0 in node1_ and body1 in node0_, so these swapped getters give back
-    /// node0.body == body0 and node1.body == body1.
+    /// AttachSwapped stores body0 in node1_ and body1 in node0_, so these swapped getters give
+    /// back node0.body == body0 and node1.body == body1.
     /// </summary>
     private JointNode node0 { get { return this.node1_; } }
     private JointNode node1 { get { return this.node0_; } }

@@ -91,8 +91,8 @@ namespace TF {
 
       Singleton<TFEngine>.Instance.UnregisterJoint(this);
 
-      // Undoes whichever of Attach or AttachSwapped ran. The list of each node's body holds the other
-      // node.
+      // Undoes whichever of Attach or AttachSwapped ran. The list of each node's body holds the
+      // other node.
       if (node1_.body != null)
         node1_.body.jointNodes.Remove(node0_);
 
